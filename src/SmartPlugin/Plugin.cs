@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Reactive.Linq;
+using System.ServiceModel;
+using System.Collections;
+using System.Reflection;
+using System.Globalization;
+using System.IO;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Security.Permissions;
+using System.Xml.Linq;
+using Microsoft.Win32;
+using Resto.Front.Api.V4;
+using Resto.Front.Api.V4.Attributes;
+using Resto.Front.Api.V4.Data.Brd;
+using Resto.Front.Api.V4.Data.Organization;
+using JetBrains.Annotations;
+using SmartPlugin;
+using Environment = System.Environment;
+
+namespace SmartPlugin
+{
+    using System = global::System;
+    using Timer = System.Timers.Timer;
+    using System.Threading;
+
+    /// <summary>
+    /// The host checks this license module id when it loads the plug-in.
+    /// </summary>
+    [PluginLicenseModuleId(28006618)]
+    public sealed class Plugin : MarshalByRefObject, IFrontPlugin, IDisposable
+    {
+        public static readonly string CloudServer;
+        /// <summary>
+        /// This comes from Assembly.Location, so it is empty when the assembly is loaded from
+        /// bytes.
+        /// </summary>
+        public static readonly string PluginPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        public static readonly string PluginName = Assembly.GetExecutingAssembly().GetName().Name;
+        public static readonly string PluginConfigsPath;
+        public static readonly string ConfigPath;
+        public static readonly string EntitiesStoragePath;
+        public static readonly string plug_updater;
+        public static readonly string new_plugin;
+        private Timer timer;
+        /// <summary>
+        /// Static initializers run once per application domain, so these three values all record
+        /// load time and not construction time.
+        /// </summary>
+        public static DateTime _logDate = DateTime.Now;
+        public static DateTime _refTime = DateTime.Now;
+        public static bool _refsUpdating;
+        public static XElement StopXML;
+        public static MemoryStream Clients;
+        /// <summary>
+        /// The readonly modifier fixes only the reference. The list contents can still change and
+        /// have no lock.
+        /// </summary>
+        public static readonly List<IReserve> Banquets = new List<IReserve>();
+        public static IDisposable subscription;
+        public static List<Notification> Notifications = new List<Notification>();
+        public static List<Section> Sections;
+        public static readonly List<WaiterCredentials> waiterCreds = new List<WaiterCredentials>();
+        public static List<OrdersList> AllOrders = new List<OrdersList>();
+        public static ArrayList ABPins = new ArrayList();
+        public static ArrayList ABDevices = new ArrayList();
+        public static string ABPaymentName;
+        /// <summary>
+        /// Menu, stop-list and clients revisions start at 0, but banquets starts at 1. Code that
+        /// compares revisions must not assume a shared starting value.
+        /// </summary>
+        public static int MenuRevision = 0;
+        public static int StopListRevision = 0;
+        public static int ClientsRevision = 0;
+        public static int BanquetsRevision = 1;
+        public static string AndrProt;
+        public static string WindProt;
+        public static string MonProt;
+        public static bool DebugMode;
+        public static bool GetBanquets = true;
+        public static bool PayOnWaiter = true;
+        public static List<SousChefList> SousChef = new List<SousChefList>();
+        /// <summary>
+        /// Plain List is not thread-safe, so socket handlers that share this list need outside
+        /// locking.
+        /// </summary>
+        private static List<TcpClient> connectedClients = new List<TcpClient>();
+        public static CultureInfo culture;
+        public static string PluginVersion;
+        public static DateTime OrdTime = DateTime.Now;
+        /// <summary>
+        /// This starts empty instead of null, so string operations on it do not throw before it is
+        /// set.
+        /// </summary>
+        public static string BraratroVersion = "";
+        private static string lastMessage = "";
+        public static bool SmartControlUploaded = false;
+        public static List<IOrderType> OrderTypes = new List<IOrderType>();
+        public static bool pluginWorking = true;
+        private TcpListener listener;
+        public static IDisposable ObservableTimer;
+
+        public Plugin()
+        {
+        }
+
+        public static void Subscription()
+        {
+        }
+
+        public static void NightLog()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Resto.Front.Api;
+using System.Net.Sockets;
+using Resto.Front.Api.V3.Data.Security;
+using System.Threading;
+using System.Xml;
+using Resto.Front.Api.V3.Data.Organization;
+using Resto.Front.Api.V3.Data.Organization.Sections;
+using Resto.Front.Api.V3.Data.Orders;
+using Resto.Front.Api.V3.Data.Payments;
+using Resto.Front.Api.V3.Data.Common;
+
+using talreRex = SmartPlugin.Plugin;
+
+namespace SmartPlugin._Lib
+{
+    internal partial class NotificationClient
+    {
+        private ICredentials credentials;
+        private IUser user;
+        private NetworkStream stream;
+        /// <summary>
+        /// Static and shared by every instance: ConnectCallback signals it once per attempt,
+        /// whether the connect succeeded or failed, so a waiter blocked on it is always released.
+        /// </summary>
+        private static readonly ManualResetEvent connectDone = new ManualResetEvent(false);
+        private static String receivedText;
+        private static bool isConnected;
+        private bool isActive;
+
+        private static void ConnectCallback(IAsyncResult result)
+        {
+            try
+            {
+                // Reset first, so a callback that returns early or throws never leaves a true
+                // value from an earlier attempt.
+                isConnected = false;
+
+                TcpClient client = result.AsyncState as TcpClient;
+
+                // A client that was closed before the callback ran has a null socket, and
+                // EndConnect is not called on it.
+                if (client == null || client.Client == null)
+                    return;
+
+                client.EndConnect(result);
+
+                isConnected = true;
+            }
+            catch (Exception)
+            {
+                isConnected = false;
+            }
+            finally
+            {
+                // Set in finally, so the waiting side is released even when EndConnect throws.
+                connectDone.Set();
+            }
+        }
+
+        private void SendAuthRequest()
+        {
+            string finalVersion = "";
+
+            finalVersion = "1.1";
+
+            string authPassword = "PASSWORD_PLACEHOLDER";
+
+            string request = string.Format(@"<request id=""97921"" ver=""" + (talreRex.ServLang == "en" ? "en-GB" : "ru-RU") + @""">
+<general_section><user>{3}</user><password>{4}</password></general_section>
+<request_section li_ver=""{0}"" sm_ver=""{1}"" fnl_ver=""0.0.0.0.1"" fnl_inst=""{2}""></request_section>
+<data_section><authPIN>1</authPIN><btusnum>{5}</btusnum></data_section>
+</request>", talreRex.BraratroVersion, talreRex.PluginVersion, finalVersion, "OrderServ", authPassword, "MGR01");
+
+            // The frame sent is the request length, then "><", then the request. The length is
+            // counted in UTF-16 chars before encoding, so it matches the byte count only while the
+            // request is ASCII, e.g. 300 chars of ASCII gives "300><" followed by 300 bytes.
+            request = request.Length + "><" + request;
+
+            // The password is masked before the request is logged, and only in debug mode.
+            if (talreRex.DebugMode) talreRex.Log.Info(request.Replace(authPassword, "***"));
+
+            byte[] data = Encoding.UTF8.GetBytes(request);
+
+            stream.Write(data, 0, data.Length);
+        }
+
+        /// <summary>
+        /// Reads the attributes of the first data_section element. Code "1" is a guest exit tied to
+        /// a table, and code "2" is a waiter call tied to an order. The return value is the reply
+        /// XML. An empty string means the target was not found and was reported to staff only.
+        /// </summary>
+        private static string ProcessNotification(XmlDocument document)
+        {
+            string code = "";
+            string waiterId = "";
+            string tableId = "";
+            string orderId = "";
+            string msg = "";
+            // If there is no data_section element, this is null, and the loop below throws outside
+            // any catch.
+            XmlNode dataSection = document.GetElementsByTagName("data_section")[0];
+
+            foreach (XmlAttribute attribute in dataSection.Attributes)
+            {
+                // Attribute names are matched case-insensitively. Unknown attributes are ignored,
+                // and missing ones stay empty.
+                switch (attribute.Name.ToLower())
+                {
+                    case "code":
+                        code = attribute.Value;
+                        break;
+                    case "waiter":
+                        waiterId = attribute.Value;
+                        break;
+                    case "table":
+                        tableId = attribute.Value;
+                        break;
+                    case "order":
+                        orderId = attribute.Value;
+                        break;
+                    case "msg":
+                        msg = attribute.Value;
+                        break;
+                }
+
+            }
+            talreRex.Log.Info(talreRex.ServLang == "en" ? "Incoming notification (code=" + code + ", waiter=" + waiterId + ", table=" + tableId + ", order=" + orderId + ", msg=" + msg + ")" : "Пришло уведомление (code=" + code + ", waiter=" + waiterId + ", table=" + tableId + ", order=" + orderId + ", msg=" + msg + ")");
+
+            switch (code)
+            {
+                case "1":
+                    try
+                    {
+                        IUser waiter = null;
+
+                        // The waiter is optional for an exit. When no id is given, the
+                        // notification carries an empty waiter name.
+                        if (waiterId.Length > 0)
+                        {
+                            waiter = talreRex.OperationService.TryGetUserById(new Guid(waiterId));
+
+                            if (waiter == null)
+                            {
+                                talreRex.OperationService.AddErrorMessage(@"Нет такого официанта!");
+                                return string.Format("");
+                            }
+                        }
+
+                        // An empty or malformed table id makes the Guid constructor throw, and the
+                        // catch turns that into an error response.
+                        ITable table = talreRex.OperationService.TryGetTableById(new Guid(tableId));
+
+                        if (table == null)
+                        {
+                            talreRex.OperationService.AddErrorMessage("В этом ресторане нет такого стола.");
+                            return string.Format("");
+                        }
+
+                        // The waiter id is kept only if the waiter has an entry in waiterCreds.
+                        // The name from the user lookup is kept either way.
+                        if (waiterId.Length > 0 && talreRex.waiterCreds.All(creds => creds.WaiterId != waiterId)) waiterId = "";
+
+                        // A table outside every section gives an empty section name, not a
+                        // failure.
+                        var section = Threads.GetSectionByTable(table);
+                        talreRex.Notifications.Add
+                        (
+                            new Notification()
+                            {
+                                DateTime = DateTime.Now,
+                                Type = code,
+                                Waiterid = waiterId,
+                                Waitername = waiter == null ? "" : waiter.Name,
+                                Table = table.Number.ToString(),
+                                Section = section == null ? "" : section.Name,
+                                Msg = msg,
+                                Received = new List<string>()
+                            }
+                        );
+                    }
+                    catch (Exception ex)
+                    {
+                        talreRex.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление выхода (code={0}, msg={1})(waiterId={2})(tableId={3})", code, msg, waiterId, tableId));
+                        talreRex.Log.Error(string.Format("Не могу создать уведомление выхода (code={0}, msg={1})(waiterId={2})(tableId={3})", code, msg, waiterId, tableId), ex);
+                        // The exception message goes into the attribute unescaped.
+                        return string.Format("<response><error type=\"{0}\"></error></response>", ex.Message);
+                    }
+                    break;
+                case "2":
+                    try
+                    {
+                        IOrder order = talreRex.OperationService.TryGetOrderById(new Guid(orderId));
+
+                        if (order == null)
+                        {
+                            talreRex.OperationService.AddErrorMessage(@"Нет такого заказа в этом ресторане.");
+                            return string.Format("");
+                        }
+                        // The order's table is looked up here and again below for its number.
+                        var section = Threads.GetSectionByTable(OrderHelper.GetTable(order));
+                        talreRex.Notifications.Add
+                        (
+                            new Notification()
+                            {
+                                DateTime = DateTime.Now,
+                                Type = code,
+                                Waiterid = (order.Waiter == null || talreRex.waiterCreds.All(creds => creds.WaiterId != order.Waiter.Id.ToString())) ? "" : order.Waiter.Id.ToString(),
+                                Waitername = (order.Waiter == null) ? "" : order.Waiter.Name,
+                                Table = OrderHelper.GetTable(order).Number.ToString(),
+                                Section = section == null ? "" : section.Name,
+                                Msg = msg,
+                                Received = new List<string>()
+                            }
+                        );
+                    }
+                    catch (Exception ex)
+                    {
+                        talreRex.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2}): {3}", code, msg, orderId, ex.Message));
+                        talreRex.Log.Error(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})", code, msg, orderId), ex);
+                        return string.Format("<response><error type=\"{0}\"></error></response>", ex.Message);
+                    }
+                    break;
+                // Any other code, including a missing one, is logged, shown to staff and answered
+                // with an error response.
+                default:
+                    talreRex.Log.Error("Неизвестный код уведомления.");
+                    talreRex.OperationService.AddErrorMessage(@"Неизвестный код уведомления.");
+
+                    return "<response><error type=\"Неизвестный код уведомления.\"></error></response>";
+            }
+
+            // Success is an empty response element. Not-found cases return "" before reaching
+            // here.
+            return "<response></response>";
+        }
+    }
+}
