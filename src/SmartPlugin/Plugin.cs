@@ -16,6 +16,7 @@ using Resto.Front.Api.V4.Attributes;
 using Resto.Front.Api.V4.Data.Brd;
 using Resto.Front.Api.V4.Data.Organization;
 using JetBrains.Annotations;
+using log4net;
 using SmartPlugin;
 using Environment = System.Environment;
 
@@ -38,7 +39,11 @@ namespace SmartPlugin
         /// </summary>
         public static readonly string PluginPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         public static readonly string PluginName = Assembly.GetExecutingAssembly().GetName().Name;
-        public static readonly string PluginConfigsPath;
+        /// <summary>
+        /// The folder of the plugin with a trailing separator, so that Config.xml beside the
+        /// plugin is read and written.
+        /// </summary>
+        public static readonly string PluginConfigsPath = PluginPath + Path.DirectorySeparatorChar;
         public static readonly string ConfigPath;
         public static readonly string EntitiesStoragePath;
         public static readonly string plug_updater;
@@ -100,6 +105,13 @@ namespace SmartPlugin
         public static bool pluginWorking = true;
         private TcpListener listener;
         public static IDisposable ObservableTimer;
+        public static IOperationService OperationService;
+        public static ILog Log = LogManager.GetLogger(typeof(Plugin));
+
+        public static string ServLang
+        {
+            get { return SmartPlugin.Log.ServLang; }
+        }
 
         public Plugin()
         {

@@ -145,14 +145,18 @@ namespace SmartPlugin
     }
 
     /// <summary>
-    /// All three members are public fields left null by the constructor; ProdMsZipped is a
-    /// compressed copy of ProdXml, so it must be rebuilt whenever ProdXml changes.
+    /// All three fields are left null by the constructor; ProdMsZipped is a compressed copy of
+    /// ProdXml, so it must be rebuilt whenever ProdXml changes. As an IRestaurantSection it hands
+    /// on to RestaurantSection.
     /// </summary>
-    public class Section
+    public class Section : Resto.Front.Api.V4.Data.Organization.Sections.IRestaurantSection
     {
         public Section()
         {
         }
+        public Guid Id { get { return RestaurantSection.Id; } }
+        public string Name { get { return RestaurantSection.Name; } }
+        public List<Resto.Front.Api.V4.Data.Organization.Sections.ITable> Tables { get { return RestaurantSection.Tables; } }
         public Resto.Front.Api.V4.Data.Organization.Sections.IRestaurantSection RestaurantSection;
         public System.Xml.Linq.XElement ProdXml;
         public System.IO.MemoryStream ProdMsZipped;

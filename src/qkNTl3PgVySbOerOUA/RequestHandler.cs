@@ -9,23 +9,51 @@ using System.Windows.Threading;
 using System.Xml;
 
 using log4net;
-using Resto.Front.Api.V3.Data.Common;
-using Resto.Front.Api.V3.Data.Organization.Sections;
-using Resto.Front.Api.V3.Data.Orders;
-using Resto.Front.Api.V3.Data.Payments;
-using Resto.Front.Api.V3.Data.Security;
-using Resto.Front.Api.V3.Extensions;
-using Resto.Framework;
+using Resto.Front.Api.V4.Data.Organization.Sections;
+using Resto.Front.Api.V4.Data.Orders;
+using Resto.Front.Api.V4.Data.Payments;
+using Resto.Front.Api.V4.Data.Security;
 using System.Reactive.Linq;
 using System.Net.Sockets;
-using udCEsEfNtVQOqTbaZt;
-using w9FccnpGhc1mOTfUqK;
-using DNJKtwQggifS4X1IIj;
+using SmartPlugin;
+using Orders.Comparers;
+using static SmartPlugin._Lib.NotificationClient;
 
 namespace qkNTl3PgVySbOerOUA
 {
     internal partial class RequestHandler
     {
+        private readonly Stream clientStream;
+        private ICredentials userCredentials;
+
+        internal RequestHandler(Stream clientStream)
+        {
+            this.clientStream = clientStream;
+        }
+
+        /// <summary>
+        /// Answers each request that the terminal sends, one read a request, until it closes the
+        /// connection.
+        /// </summary>
+        internal void Serve()
+        {
+            byte[] buffer = new byte[65536];
+            int read;
+            while ((read = clientStream.Read(buffer, 0, buffer.Length)) > 0)
+                ProcessRequest(Encoding.UTF8.GetString(buffer, 0, read));
+        }
+
+        /// <summary>
+        /// The CDATA section of a JS-plugin request holds one plain request: a second handler on
+        /// the same credentials answers it, and the answer goes back inside CDATA.
+        /// </summary>
+        string handleJS(XmlDocument document)
+        {
+            RequestHandler inner = new RequestHandler(new MemoryStream()) { userCredentials = userCredentials };
+            inner.ProcessRequest(document.SelectSingleNode("//text()").Value);
+            return string.Format("\r\n<![CDATA[{0}]>\r\n", Encoding.UTF8.GetString(((MemoryStream)inner.clientStream).ToArray()));
+        }
+
         #region alt_ominous
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -234,7 +262,7 @@ namespace qkNTl3PgVySbOerOUA
                                         {
                                             try
                                             {
-                                                section.Tables.Sort(TableComparer.CompareByNumber);
+                                                section.Tables.Sort(EntityComparers.CompareTables);
                                                 if (section.Tables != null)
                                                 {
                                                     int sectionLength = section.Tables.Count;

@@ -9,7 +9,8 @@ using SmartPlugin;
 namespace Orders.Comparers
 {
 	/// <summary>
-	/// Every comparer returns 0, so all items count as equal and a sort gives no defined order.
+	/// CompareTables orders tables by Number. Every other comparer returns 0, so those items count
+	/// as equal and a sort gives no defined order.
 	/// </summary>
 	internal class EntityComparers
 	{
@@ -34,7 +35,7 @@ namespace Orders.Comparers
 
 		public static int CompareTables(ITable x, ITable y)
 		{
-			return 0;
+			return x.Number.CompareTo(y.Number);
 		}
 
 		public static int CompareOrderItemProducts(IOrderItemProduct x, IOrderItemProduct y)

@@ -4,14 +4,13 @@ using System.Linq;
 using System.Text;
 using Resto.Front.Api;
 using System.Net.Sockets;
-using Resto.Front.Api.V3.Data.Security;
+using Resto.Front.Api.V4.Data.Security;
 using System.Threading;
 using System.Xml;
-using Resto.Front.Api.V3.Data.Organization;
-using Resto.Front.Api.V3.Data.Organization.Sections;
-using Resto.Front.Api.V3.Data.Orders;
-using Resto.Front.Api.V3.Data.Payments;
-using Resto.Front.Api.V3.Data.Common;
+using Resto.Front.Api.V4.Data.Organization;
+using Resto.Front.Api.V4.Data.Organization.Sections;
+using Resto.Front.Api.V4.Data.Orders;
+using Resto.Front.Api.V4.Data.Payments;
 
 using talreRex = SmartPlugin.Plugin;
 
@@ -26,12 +25,12 @@ namespace SmartPlugin._Lib
         /// Static and shared by every instance: ConnectCallback signals it once per attempt,
         /// whether the connect succeeded or failed, so a waiter blocked on it is always released.
         /// </summary>
-        private static readonly ManualResetEvent connectDone = new ManualResetEvent(false);
+        internal static readonly ManualResetEvent connectDone = new ManualResetEvent(false);
         private static String receivedText;
-        private static bool isConnected;
+        internal static bool isConnected;
         private bool isActive;
 
-        private static void ConnectCallback(IAsyncResult result)
+        internal static void ConnectCallback(IAsyncResult result)
         {
             try
             {
@@ -162,7 +161,7 @@ namespace SmartPlugin._Lib
 
                         // The waiter id is kept only if the waiter has an entry in waiterCreds.
                         // The name from the user lookup is kept either way.
-                        if (waiterId.Length > 0 && talreRex.waiterCreds.All(creds => creds.WaiterId != waiterId)) waiterId = "";
+                        if (waiterId.Length > 0 && talreRex.waiterCreds.All(creds => creds.Waiter.Id.ToString() != waiterId)) waiterId = "";
 
                         // A table outside every section gives an empty section name, not a
                         // failure.
@@ -208,7 +207,7 @@ namespace SmartPlugin._Lib
                             {
                                 DateTime = DateTime.Now,
                                 Type = code,
-                                Waiterid = (order.Waiter == null || talreRex.waiterCreds.All(creds => creds.WaiterId != order.Waiter.Id.ToString())) ? "" : order.Waiter.Id.ToString(),
+                                Waiterid = (order.Waiter == null || talreRex.waiterCreds.All(creds => creds.Waiter.Id.ToString() != order.Waiter.Id.ToString())) ? "" : order.Waiter.Id.ToString(),
                                 Waitername = (order.Waiter == null) ? "" : order.Waiter.Name,
                                 Table = OrderHelper.GetTable(order).Number.ToString(),
                                 Section = section == null ? "" : section.Name,
