@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.ServiceModel;
 using System.Collections;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Globalization;
 using System.IO;
@@ -17,6 +19,10 @@ using Resto.Front.Api.V4.Data.Brd;
 using Resto.Front.Api.V4.Data.Organization;
 using JetBrains.Annotations;
 using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
+using qkNTl3PgVySbOerOUA;
 using SmartPlugin;
 using Environment = System.Environment;
 
@@ -113,20 +119,95 @@ namespace SmartPlugin
             get { return SmartPlugin.Log.ServLang; }
         }
 
+        private static FileAppender logFile;
+
         public Plugin()
         {
+            OperationService = PluginContext.Operations;
+            logFile = new FileAppender { Layout = new PatternLayout("%date %-5level %message%newline") };
+            OpenLogFile();
+            BasicConfigurator.Configure(LogManager.GetRepository(Assembly.GetExecutingAssembly()), logFile);
+            SmartPlugin.Log.ServLang = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+            PluginVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            pluginWorking = true;
+            Sections = OperationService.GetRestaurantSections().Select(section => new Section { RestaurantSection = section }).ToList();
+            Threads.OrdersListRebuild(false);
+            Subscription();
+            listener = new TcpListener(IPAddress.Any, Convert.ToInt32(new XmlSettings(PluginConfigsPath + "Config.xml").GetValue("Port", "Config")));
+            listener.Start();
+            new Thread(AcceptClients) { IsBackground = true }.Start();
+            timer = new Timer(60000);
+            timer.Elapsed += (sender, e) => NightLog();
+            timer.Start();
+        }
+
+        private void AcceptClients()
+        {
+            try
+            {
+                while (pluginWorking)
+                {
+                    TcpClient client = listener.AcceptTcpClient();
+                    lock (connectedClients) connectedClients.Add(client);
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+                // Dispose stopped the listener.
+            }
+        }
+
+        private static void Serve(TcpClient client)
+        {
+            try
+            {
+                new RequestHandler(client.GetStream()).Serve();
+            }
+            catch (Exception ex)
+            {
+                if (pluginWorking) Log.Error("Terminal connection failed.", ex);
+            }
+            finally
+            {
+                lock (connectedClients) connectedClients.Remove(client);
+                client.Close();
+            }
         }
 
         public static void Subscription()
         {
+            subscription = PluginContext.Notifications.OrderChanged.Subscribe(order => Threads.OrdersListRebuild(false));
         }
 
+        /// <summary>
+        /// When the date has changed since _logDate, the log goes on in a file for the new day.
+        /// </summary>
         public static void NightLog()
         {
+            if (_logDate.Date == DateTime.Now.Date) return;
+            _logDate = DateTime.Now;
+            OpenLogFile();
+        }
+
+        private static void OpenLogFile()
+        {
+            logFile.File = Path.Combine(PluginPath, PluginName + "_" + _logDate.ToString("yyyy-MM-dd") + ".log");
+            logFile.ActivateOptions();
         }
 
         public void Dispose()
         {
+            pluginWorking = false;
+            timer.Dispose();
+            subscription.Dispose();
+            listener.Stop();
+            lock (connectedClients)
+            {
+                foreach (TcpClient client in connectedClients) client.Close();
+                connectedClients.Clear();
+            }
+            LogManager.GetRepository(Assembly.GetExecutingAssembly()).ResetConfiguration();
         }
     }
 }
