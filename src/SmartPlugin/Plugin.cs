@@ -24,6 +24,7 @@ using log4net.Config;
 using log4net.Layout;
 using qkNTl3PgVySbOerOUA;
 using SmartPlugin;
+using SmartPlugin._Lib;
 using Environment = System.Environment;
 
 namespace SmartPlugin
@@ -120,6 +121,7 @@ namespace SmartPlugin
         }
 
         private static FileAppender logFile;
+        private NotificationClient notificationClient;
 
         public Plugin()
         {
@@ -139,6 +141,8 @@ namespace SmartPlugin
             timer = new Timer(60000);
             timer.Elapsed += (sender, e) => NightLog();
             timer.Start();
+            notificationClient = new NotificationClient();
+            notificationClient.Start();
         }
 
         private void AcceptClients()
@@ -199,6 +203,7 @@ namespace SmartPlugin
         public void Dispose()
         {
             pluginWorking = false;
+            notificationClient.Stop();
             timer.Dispose();
             subscription.Dispose();
             listener.Stop();

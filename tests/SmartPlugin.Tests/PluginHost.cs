@@ -17,12 +17,13 @@ namespace SmartPlugin.Tests
         public readonly OperationService Service = OperationService.Load("restaurant.xml");
         public readonly int Port = FreePort();
         public readonly int AbPort = FreePort();
-        public readonly int ServerPort = FreePort();
+        public readonly int ServerPort;
         public static readonly string ConfigFile = Plugin.PluginConfigsPath + "Config.xml";
         private readonly Plugin plugin;
 
-        public PluginHost()
+        public PluginHost(int serverPort = 0)
         {
+            ServerPort = serverPort == 0 ? FreePort() : serverPort;
             File.WriteAllText(ConfigFile, string.Format(
                 "<Settings><Config><Port>{0}</Port><ServerHost>127.0.0.1</ServerHost><ServerPort>{1}</ServerPort></Config>" +
                 "<AB><Host>127.0.0.1</Host><Port>{2}</Port></AB><Payment><StateChange>1</StateChange><StatePayment>2</StatePayment></Payment></Settings>",

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Resto.Front.Api;
@@ -29,6 +30,83 @@ namespace SmartPlugin._Lib
         private static String receivedText;
         internal static bool isConnected;
         private bool isActive;
+        private TcpClient client;
+
+        /// <summary>
+        /// Connects to the notification server of Config.xml, sends the auth request, then answers
+        /// the server's notifications on a background thread until Stop.
+        /// </summary>
+        internal void Start()
+        {
+            isActive = true;
+            new Thread(Receive) { IsBackground = true }.Start();
+        }
+
+        internal void Stop()
+        {
+            isActive = false;
+            if (client != null) client.Close();
+        }
+
+        private void Receive()
+        {
+            try
+            {
+                XmlSettings settings = new XmlSettings(talreRex.PluginConfigsPath + "Config.xml");
+                connectDone.Reset();
+                client = new TcpClient();
+                client.BeginConnect(settings.GetValue("ServerHost", "Config"), Convert.ToInt32(settings.GetValue("ServerPort", "Config")), new AsyncCallback(ConnectCallback), client);
+                if (!connectDone.WaitOne(20000, false) || !isConnected)
+                {
+                    talreRex.Log.Error(talreRex.ServLang == "en" ? "The notification server is not reachable." : "Сервер уведомлений недоступен.");
+                    return;
+                }
+                stream = client.GetStream();
+                SendAuthRequest();
+                StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+                string notification;
+                while (isActive && (notification = ReadFrame(reader)) != null)
+                {
+                    try
+                    {
+                        XmlDocument document = new XmlDocument();
+                        document.XmlResolver = null;
+                        document.LoadXml(notification);
+                        string answer = ProcessNotification(document);
+                        if (answer.Length == 0) continue;
+                        byte[] data = Encoding.UTF8.GetBytes(answer.Length + "><" + answer);
+                        stream.Write(data, 0, data.Length);
+                    }
+                    catch (Exception ex)
+                    {
+                        talreRex.Log.Error(notification, ex);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (isActive) talreRex.Log.Error(talreRex.ServLang == "en" ? "Notifications stopped." : "Уведомления остановлены.", ex);
+            }
+        }
+
+        /// <summary>
+        /// Reads one frame, framed as SendAuthRequest frames it; null at the end of the stream.
+        /// </summary>
+        private static string ReadFrame(StreamReader reader)
+        {
+            StringBuilder length = new StringBuilder();
+            int c;
+            while ((c = reader.Read()) != '>')
+            {
+                if (c < 0) return null;
+                length.Append((char)c);
+            }
+            reader.Read();
+            char[] text = new char[int.Parse(length.ToString())];
+            for (int read = 0, n; read < text.Length; read += n)
+                if ((n = reader.Read(text, read, text.Length - read)) == 0) return null;
+            return new string(text);
+        }
 
         internal static void ConnectCallback(IAsyncResult result)
         {
