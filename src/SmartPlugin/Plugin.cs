@@ -53,8 +53,8 @@ namespace SmartPlugin
         public static readonly string PluginConfigsPath = PluginPath + Path.DirectorySeparatorChar;
         public static readonly string ConfigPath;
         public static readonly string EntitiesStoragePath;
-        public static readonly string plug_updater;
-        public static readonly string new_plugin;
+        public static readonly string plug_updater = Path.Combine(PluginPath, "PluginUpdater.exe");
+        public static readonly string new_plugin = Path.Combine(PluginPath, PluginName + ".new.dll");
         private Timer timer;
         /// <summary>
         /// Static initializers run once per application domain, so these three values all record
@@ -123,6 +123,12 @@ namespace SmartPlugin
         private static FileAppender logFile;
         private NotificationClient notificationClient;
 
+        static Plugin()
+        {
+            CloudServer = new XmlSettings(PluginConfigsPath + "Config.xml").GetValue("CloudServer", "Config");
+            PluginVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
         public Plugin()
         {
             OperationService = PluginContext.Operations;
@@ -130,7 +136,6 @@ namespace SmartPlugin
             OpenLogFile();
             BasicConfigurator.Configure(LogManager.GetRepository(Assembly.GetExecutingAssembly()), logFile);
             SmartPlugin.Log.ServLang = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            PluginVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             pluginWorking = true;
             Sections = OperationService.GetRestaurantSections().Select(section => new Section { RestaurantSection = section }).ToList();
             Threads.OrdersListRebuild(false);

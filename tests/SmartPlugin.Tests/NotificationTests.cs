@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -13,26 +11,17 @@ namespace SmartPlugin.Tests
     {
         private static void Run(Action<PluginHost, Func<string, string>, Action<string>> test)
         {
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            using (PluginHost host = new PluginHost(((IPEndPoint)server.LocalEndpoint).Port))
-            using (TcpClient plugin = server.AcceptTcpClient())
+            using (PluginHost host = new PluginHost())
             {
-                NetworkStream stream = plugin.GetStream();
-                stream.ReadTimeout = 30000;
-                byte[] buffer = new byte[65536];
-                Func<string> read = () => Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                Assert.Contains("<user>OrderServ</user>", host.AuthRequest);
                 Action<string> send = xml =>
                 {
                     byte[] data = Encoding.UTF8.GetBytes(xml.Length + "><" + xml);
-                    stream.Write(data, 0, data.Length);
+                    host.Notifications.Write(data, 0, data.Length);
                 };
-                string auth = "";
-                while (!auth.EndsWith("</request>")) auth += read();
-                Assert.Contains("<user>OrderServ</user>", auth);
-                test(host, xml => { send(xml); return read(); }, send);
+                byte[] buffer = new byte[65536];
+                test(host, xml => { send(xml); return Encoding.UTF8.GetString(buffer, 0, host.Notifications.Read(buffer, 0, buffer.Length)); }, send);
             }
-            server.Stop();
         }
 
         private static void WaitFor(Func<bool> condition)

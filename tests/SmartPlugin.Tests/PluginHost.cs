@@ -17,20 +17,30 @@ namespace SmartPlugin.Tests
         public readonly OperationService Service = OperationService.Load("restaurant.xml");
         public readonly int Port = FreePort();
         public readonly int AbPort = FreePort();
-        public readonly int ServerPort;
         public static readonly string ConfigFile = Plugin.PluginConfigsPath + "Config.xml";
+        /// <summary>The plugin's connection to the notification server that the test acts as.</summary>
+        public readonly NetworkStream Notifications;
+        public readonly string AuthRequest = "";
         private readonly Plugin plugin;
 
-        public PluginHost(int serverPort = 0)
+        public PluginHost()
         {
-            ServerPort = serverPort == 0 ? FreePort() : serverPort;
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            int serverPort = ((IPEndPoint)server.LocalEndpoint).Port;
             File.WriteAllText(ConfigFile, string.Format(
-                "<Settings><Config><Port>{0}</Port><ServerHost>127.0.0.1</ServerHost><ServerPort>{1}</ServerPort></Config>" +
+                "<Settings><Config><Port>{0}</Port><ServerHost>127.0.0.1</ServerHost><ServerPort>{1}</ServerPort><CloudServer>http://127.0.0.1:16002/PluginService</CloudServer></Config>" +
                 "<AB><Host>127.0.0.1</Host><Port>{2}</Port></AB><Payment><StateChange>1</StateChange><StatePayment>2</StatePayment></Payment></Settings>",
-                Port, ServerPort, AbPort));
+                Port, serverPort, AbPort));
             PluginContext.Operations = Service;
             PluginContext.Notifications = Service;
             plugin = new Plugin();
+            Notifications = server.AcceptTcpClient().GetStream();
+            server.Stop();
+            Notifications.ReadTimeout = 30000;
+            // Once the auth request is in, the plugin has finished connecting to this server.
+            byte[] buffer = new byte[65536];
+            while (!AuthRequest.EndsWith("</request>")) AuthRequest += Encoding.UTF8.GetString(buffer, 0, Notifications.Read(buffer, 0, buffer.Length));
         }
 
         /// <summary>Sends each request on one terminal connection and returns the last answer.</summary>
