@@ -23,9 +23,9 @@ namespace PluginService
         public PluginUpdate GetPluginUpdate(string pluginName, string pluginVersion)
         {
             string plugin = Path.Combine(folder, pluginName + ".dll");
-            if (!File.Exists(plugin) || AssemblyName.GetAssemblyName(plugin).Version <= new Version(pluginVersion))
+            Version version = File.Exists(plugin) ? AssemblyName.GetAssemblyName(plugin).Version : null;
+            if (version == null || version <= new Version(pluginVersion))
                 return new PluginUpdate { HasUpdate = false, Message = pluginName + " " + pluginVersion + " is up to date." };
-            Version version = AssemblyName.GetAssemblyName(plugin).Version;
             return new PluginUpdate
             {
                 HasUpdate = true,
