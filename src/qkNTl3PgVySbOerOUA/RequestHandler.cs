@@ -51,7 +51,7 @@ namespace qkNTl3PgVySbOerOUA
         {
             RequestHandler inner = new RequestHandler(new MemoryStream()) { userCredentials = userCredentials };
             inner.ProcessRequest(document.SelectSingleNode("//text()").Value);
-            return string.Format("\r\n<![CDATA[{0}]>\r\n", Encoding.UTF8.GetString(((MemoryStream)inner.clientStream).ToArray()));
+            return string.Format("\r\n<![CDATA[{0}]]>\r\n", Encoding.UTF8.GetString(((MemoryStream)inner.clientStream).ToArray()));
         }
 
         #region alt_ominous
@@ -171,10 +171,11 @@ namespace qkNTl3PgVySbOerOUA
                                     SmartPlugin.Plugin.Log.Error(SmartPlugin.Plugin.ServLang == "RUS" ? "Ошибка при получении имени устройства" : "Error of the device name", deviceEx);
                                 }
 
+                                TcpClient client = null;
                                 try
                                 {
                                     connectDone.Reset();
-                                    TcpClient client = new TcpClient();
+                                    client = new TcpClient();
                                     SmartPlugin.Plugin.Log.Info((SmartPlugin.Plugin.ServLang == "RUS" ? "Попытка подключения к АБ-серверу по IP-адресу" : "Trying to connect to AB-server IP") + "...");
                                     client.BeginConnect(sABHost3000, sABPort3000, new AsyncCallback(ConnectCallback), client);
                                     if (connectDone.WaitOne(20000, false))
@@ -222,6 +223,10 @@ namespace qkNTl3PgVySbOerOUA
                                 }
                                 catch
                                 {
+                                }
+                                finally
+                                {
+                                    if (client != null) client.Close();
                                 }
                                 res = string.Format("<Command Name=\"{0}\" SoftwareVersion=\"{1}\" HostIP=\"{2}\" Port3000=\"{3}\" StateChange=\"{4}\" Payment=\"{5}\" Device=\"{6}\" PaymentName=\"{7}\"/>", sSoftware, sVersion, sABHost3000, sABPort3000, sNumStateChange, sNumStatePayment, sDevice, sPaymentMode);
                                 break;
@@ -399,9 +404,9 @@ namespace qkNTl3PgVySbOerOUA
                                         SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Способ оплаты:\"{0}\". Внесение наличных в размере {2} в заказ №{1}"
                                             : "Payment metod:\"{0}\". External Cash» in the amount of {2} to order No. {1}",
                                             boxedPaymentType.Name, getOrders_1[desiredOrderIndex_1].Number,
-                                            nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : 0);
+                                            nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : Convert.ToDecimal(nOrderNumberPayment, SmartPlugin.Plugin.culture));
                                         SmartPlugin.Plugin.OperationService.AddPaymentItem(
-                                            (nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : 0),
+                                            (nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : Convert.ToDecimal(nOrderNumberPayment, SmartPlugin.Plugin.culture)),
                                             null,
                                             boxedPaymentType,
                                             getOrders_1[desiredOrderIndex_1],
@@ -430,14 +435,14 @@ namespace qkNTl3PgVySbOerOUA
                 else
                 {
                     SmartPlugin.Plugin.Log.Error(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса:" + b : "Wrong query:" + b);
-                    if (js) res = string.Format("\r\n<![CDATA[{0}]>\r\n", string.Format(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса: <{0} {1}=\"{2}\">" : "Wrong query: <{0} {1}=\"{2}\">", "Command", "Name", b));
+                    if (js) res = string.Format("\r\n<![CDATA[{0}]]>\r\n", string.Format(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса: <{0} {1}=\"{2}\">" : "Wrong query: <{0} {1}=\"{2}\">", "Command", "Name", b));
                     else res = "<Command Name=\"kkmsrv\" Command=\"Error\"/>";
                 }
             }
             catch (Exception requestEx)
             {
                 SmartPlugin.Plugin.Log.Error(SmartPlugin.Plugin.ServLang == "RUS" ? "Ошибка при обработке запроса" : "Error of the query.", requestEx);
-                res = js ? string.Format("\r\n<![CDATA[{0}]>\r\n", requestEx.Message) : "<Command Name=\"kkmsrv\" Command=\"Error\"/>";
+                res = js ? string.Format("\r\n<![CDATA[{0}]]>\r\n", requestEx.Message) : "<Command Name=\"kkmsrv\" Command=\"Error\"/>";
             }
             SmartPlugin.Plugin.Log.Info(SmartPlugin.Plugin.ServLang == "RUS" ? "Ответ на входящий запрос:" + res : "Response to the request: " + res);
             response = System.Text.Encoding.UTF8.GetBytes(res);

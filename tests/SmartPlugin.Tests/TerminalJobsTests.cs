@@ -24,9 +24,9 @@ namespace SmartPlugin.Tests
             return string.Format("<Command Name=\"{0}\" Comment=\"FINDORDER\"><CheckNum>{1}</CheckNum></Command>", terminal, number);
         }
 
-        private static string Pay(string terminal, string number)
+        private static string Pay(string terminal, string number, string sum = "NumStateChange")
         {
-            return string.Format("<Command Name=\"{0}\" Comment=\"PAYMENT\"><CheckNum>{1}</CheckNum><SumPayment>NumStateChange</SumPayment></Command>", terminal, number);
+            return string.Format("<Command Name=\"{0}\" Comment=\"PAYMENT\"><CheckNum>{1}</CheckNum><SumPayment>{2}</SumPayment></Command>", terminal, number, sum);
         }
 
         [Fact]
@@ -93,6 +93,8 @@ namespace SmartPlugin.Tests
                 Assert.Equal(PaymentTypeKind.External, payment.Type.Kind);
                 Assert.Equal(330m, payment.Sum);
                 Assert.Contains("OrderStatus=\"true\"", host.Ask(Find("P1", "101")));
+                Assert.Equal("<Command Name=\"P1\" Command=\"CloseOrder\"/>", host.Ask(Dispose("P1", "2222"), Pay("P1", "102", "50")));
+                Assert.Equal(50m, ((PaymentItem)host.Service.Orders.Single(o => o.Number == 102).Payments.Single()).Sum);
             }
         }
 
@@ -115,7 +117,7 @@ namespace SmartPlugin.Tests
             {
                 string answer = host.Ask("<Request><![CDATA[<Command Name=\"J1\" Comment=\"REQUEST\"/>]]></Request>");
                 Assert.StartsWith("\r\n<![CDATA[<Command Name=\"J1\" Time=\"", answer);
-                Assert.EndsWith("\"/>]>\r\n", answer);
+                Assert.EndsWith("\"/>]]>\r\n", answer);
             }
         }
 
