@@ -22,9 +22,10 @@ namespace serviceLib
         private string ppointGuidValue;
 
         /// <summary>
-        /// None of these properties carry [DataMember]; adding or removing that attribute changes
-        /// what the data contract serializer writes.
+        /// Each property carries [DataMember], so the data contract serializer writes all five;
+        /// adding or removing that attribute changes what it writes.
         /// </summary>
+        [DataMember()]
         public int findex
         {
             get
@@ -36,6 +37,7 @@ namespace serviceLib
                 this.findexValue = value;
             }
         }
+        [DataMember()]
         public System.DateTime fdate
         {
             get
@@ -47,6 +49,7 @@ namespace serviceLib
                 this.fdateValue = value;
             }
         }
+        [DataMember()]
         public string fmessage
         {
             get
@@ -58,6 +61,7 @@ namespace serviceLib
                 this.fmessageValue = value;
             }
         }
+        [DataMember()]
         public int fread
         {
             get
@@ -73,6 +77,7 @@ namespace serviceLib
         /// The property name uses an underscore while its field does not; both names are observed
         /// by different serializers.
         /// </summary>
+        [DataMember()]
         public string point_guid
         {
             get
