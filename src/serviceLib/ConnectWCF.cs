@@ -10,13 +10,15 @@ namespace serviceLib
     public class ConnectWCF
     {
         /// <summary>
-        /// The factory behind the returned channel is not kept, so only the channel itself can be
-        /// closed or aborted by the caller.
+        /// The factory behind the returned channel is not kept: it is released when the caller
+        /// closes or aborts the channel.
         /// </summary>
         public static IClientChannel GetClientChannel<T>(string serviceUri)
         {
             ChannelFactory<T> factory = CreateChannelFactory<T>(serviceUri);
-            return (IClientChannel)factory.CreateChannel();
+            IClientChannel channel = (IClientChannel)factory.CreateChannel();
+            channel.Closed += (sender, e) => factory.Abort();
+            return channel;
         }
 
         public static ChannelFactory<T> CreateChannelFactory<T>(string url)

@@ -297,7 +297,7 @@ namespace SmartPlugin._Lib
                     catch (Exception ex)
                     {
                         talreRex.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2}): {3}", code, msg, orderId, ex.Message));
-                        talreRex.Log.Error(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})", code, msg, orderId), ex);
+                        talreRex.Log.Error(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2})", code, msg, orderId), ex);
                         return string.Format("<response><error type=\"{0}\"></error></response>", ex.Message);
                     }
                     break;
