@@ -189,23 +189,14 @@ namespace qkNTl3PgVySbOerOUA
                             fdEXL188av = true;
                             if (souschef)
                             {
-                                try
-                                {
-                                    // Position is reset, and GetBuffer is bounded by Length so
-                                    // unused capacity in the stream's buffer is not sent.
-                                    Plugin.SousChef[sousIndex].Ms.Position = 0;
-                                    cskXnKLqRc.Write(Plugin.SousChef[sousIndex].Ms.GetBuffer(), 0,
-                                        (int) Plugin.SousChef[sousIndex].Ms.Length);
-                                }
-                                catch
-                                {
-                                    // The file write is retried once after half a second. A second
-                                    // failure goes to the section-level catch and replaces the
-                                    // answer with the sections error.
-                                    Thread.Sleep(500);
-                                    cskXnKLqRc.Write(Plugin.SousChef[sousIndex].Ms.GetBuffer(), 0,
-                                        (int) Plugin.SousChef[sousIndex].Ms.Length);
-                                }
+                                // Position is reset, and GetBuffer is bounded by Length so
+                                // unused capacity in the stream's buffer is not sent. A failed
+                                // write is not retried, as part of the file may already be sent:
+                                // it goes to the section-level catch and replaces the answer with
+                                // the sections error.
+                                Plugin.SousChef[sousIndex].Ms.Position = 0;
+                                cskXnKLqRc.Write(Plugin.SousChef[sousIndex].Ms.GetBuffer(), 0,
+                                    (int) Plugin.SousChef[sousIndex].Ms.Length);
                             }
                             #endregion
                         }
@@ -260,7 +251,7 @@ namespace qkNTl3PgVySbOerOUA
                     {
                         // Both counts are taken over all orders, not per section, so every section
                         // line carries the same numbers. A trailing "^" ends each record.
-                        answer = section.Id + Resources.jkdlf + section.Name + Resources.jkdlf + Plugin.AllOrders.Count(o => o.Deleted == false && o.State != Resources.closed && o.State != Resources.deleted) + Resources.jkdlf + Plugin.AllOrders.Count(o => o.Deleted == false && o.State == Resources.pending) 
+                        answer = section.Id + Resources.jkdlf + section.Name + Resources.jkdlf + Plugin.AllOrders.Count(o => o.Deleted == false && o.State.ToLower() != Resources.closed && o.State.ToLower() != Resources.deleted) + Resources.jkdlf + Plugin.AllOrders.Count(o => o.Deleted == false && o.State == Resources.pending) 
                             + Resources.jkdlf + Plugin.PluginVersion + "^";
                         var bytesOrders = Encoding.UTF8.GetBytes(answer);
                         cskXnKLqRc.Write(bytesOrders, 0, bytesOrders.Length);

@@ -69,13 +69,11 @@ namespace qkNTl3PgVySbOerOUA
                     // buffer would add trailing bytes past the announced length.
                     cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
                 }
-                catch
+                catch (Exception e)
                 {
-                    // This retry writes only the body, never the length prefix. If the prefix
-                    // already went out, the client gets the payload; if the failure came earlier,
-                    // the stream holds only what was saved before it.
-                    Thread.Sleep(500);
-                    cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
+                    // Nothing is resent: a second body with no prefix, or after part of the first,
+                    // would break the client's framing.
+                    SmartPlugin.Plugin.Log.Error(SmartPlugin.Plugin.ServLang == YRrFPPWTFJAC1Glfmr.Rp6rjKIb9A(174) ? "Не смог отправить список пользователей." : "Couldn't send the users list.", e);
                 }
             }
         }
@@ -158,18 +156,10 @@ namespace qkNTl3PgVySbOerOUA
                     if (SmartPlugin.Plugin.DebugMode)
                         xmlresult.Save(YRrFPPWTFJAC1Glfmr.Rp6rjKIb9A(21036));
 
-                    // The prefix is written outside the retry, so a failed body write is retried
-                    // once after 500 ms, with no second prefix.
+                    // A failed body write is not retried: part of it may already be sent, so it goes
+                    // to the catch below.
                     cskXnKLqRc.Write(BitConverter.GetBytes((int)memoryStream.Length), 0, 4);
-                    try
-                    {
-                        cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
-                    }
-                    catch
-                    {
-                        Thread.Sleep(500);
-                        cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
-                    }
+                    cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
 
                     // Disposing inside the using block is harmless because a MemoryStream
                     // tolerates repeated disposal.

@@ -96,7 +96,7 @@ namespace SmartPlugin.Exchange {
                         // with no type gives an empty element but still uses up a number.
                         int q = 1;
                         foreach (IDiscountItem discon in iOrder.Discounts) {
-                            xeOrder.Add("OrderDiscountID" + (q++), (discon.DiscountType == null ? "" : discon.DiscountType.Id.ToString()));
+                            xeOrder.Add(new XElement("OrderDiscountID" + (q++), (discon.DiscountType == null ? "" : discon.DiscountType.Id.ToString())));
                         }
 
                         // Every dish becomes a ProdPosWork element under its order, and the
