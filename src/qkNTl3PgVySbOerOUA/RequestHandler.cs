@@ -401,12 +401,13 @@ namespace qkNTl3PgVySbOerOUA
                                         }
 
 
+                                        decimal sumPayment = nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : Convert.ToDecimal(nOrderNumberPayment, SmartPlugin.Plugin.culture);
                                         SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Способ оплаты:\"{0}\". Внесение наличных в размере {2} в заказ №{1}"
                                             : "Payment metod:\"{0}\". External Cash» in the amount of {2} to order No. {1}",
                                             boxedPaymentType.Name, getOrders_1[desiredOrderIndex_1].Number,
-                                            nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : Convert.ToDecimal(nOrderNumberPayment, SmartPlugin.Plugin.culture));
+                                            sumPayment);
                                         SmartPlugin.Plugin.OperationService.AddPaymentItem(
-                                            (nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : Convert.ToDecimal(nOrderNumberPayment, SmartPlugin.Plugin.culture)),
+                                            sumPayment,
                                             null,
                                             boxedPaymentType,
                                             getOrders_1[desiredOrderIndex_1],
