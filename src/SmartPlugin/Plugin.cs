@@ -22,7 +22,6 @@ using log4net;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
-using qkNTl3PgVySbOerOUA;
 using SmartPlugin;
 using SmartPlugin._Lib;
 using Environment = System.Environment;

@@ -15,11 +15,10 @@ using Resto.Front.Api.V4.Data.Payments;
 using Resto.Front.Api.V4.Data.Security;
 using System.Reactive.Linq;
 using System.Net.Sockets;
-using SmartPlugin;
 using Orders.Comparers;
 using static SmartPlugin._Lib.NotificationClient;
 
-namespace qkNTl3PgVySbOerOUA
+namespace SmartPlugin
 {
     internal partial class RequestHandler
     {
