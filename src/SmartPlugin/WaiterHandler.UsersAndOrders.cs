@@ -1,4 +1,4 @@
-namespace qkNTl3PgVySbOerOUA
+namespace SmartPlugin
 {
     using System;
     using System.Collections.Generic;
@@ -12,10 +12,10 @@ namespace qkNTl3PgVySbOerOUA
     using Resto.Front.Api.V3.Data.Security;
     using wPtoSPX7jrPMX54epX;
 
-    internal partial class fmo317KACUAuSXcMHT
+    internal partial class WaiterHandler
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void N0pXXrYS92()
+        private void SendUsersList()
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
@@ -63,11 +63,11 @@ namespace qkNTl3PgVySbOerOUA
                     // The length prefix is the four bytes from BitConverter, so its byte order
                     // follows the machine's endianness, little-endian on the usual .NET Framework
                     // hosts. The receiver has to read it that way before reading the XML.
-                    cskXnKLqRc.Write(BitConverter.GetBytes((int)memoryStream.Length), 0, 4);
+                    clientStream.Write(BitConverter.GetBytes((int)memoryStream.Length), 0, 4);
                     // GetBuffer returns the whole internal array, which can be longer than the
                     // data written, so the count must stay memoryStream.Length. Sending the full
                     // buffer would add trailing bytes past the announced length.
-                    cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
+                    clientStream.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
                 }
                 catch (Exception e)
                 {
@@ -79,7 +79,7 @@ namespace qkNTl3PgVySbOerOUA
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string qGEXDGZSNe()
+        private string SendOrders()
         {
             var st = "";
             SmartPlugin.Plugin.Log.Info(SmartPlugin.Plugin.ServLang == YRrFPPWTFJAC1Glfmr.Rp6rjKIb9A(174) ? YRrFPPWTFJAC1Glfmr.Rp6rjKIb9A(20788) : YRrFPPWTFJAC1Glfmr.Rp6rjKIb9A(20718));
@@ -104,7 +104,7 @@ namespace qkNTl3PgVySbOerOUA
 
                     // Orders are sorted before filtering, so the XML lists them in this comparer's
                     // order whatever order GetOrders returned.
-                    orders.Sort(w9FccnpGhc1mOTfUqK.pOe1tgcrBHIIYg2oS3.ctLXCVv2NE);
+                    orders.Sort(Orders.Comparers.EntityComparers.CompareOrders);
 
                     var xmlresult = new XElement(YRrFPPWTFJAC1Glfmr.Rp6rjKIb9A(20886));
                     foreach (var order in orders)
@@ -158,8 +158,8 @@ namespace qkNTl3PgVySbOerOUA
 
                     // A failed body write is not retried: part of it may already be sent, so it goes
                     // to the catch below.
-                    cskXnKLqRc.Write(BitConverter.GetBytes((int)memoryStream.Length), 0, 4);
-                    cskXnKLqRc.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
+                    clientStream.Write(BitConverter.GetBytes((int)memoryStream.Length), 0, 4);
+                    clientStream.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
 
                     // Disposing inside the using block is harmless because a MemoryStream
                     // tolerates repeated disposal.

@@ -21,11 +21,11 @@ using Resto.Front.Api.V3.Data.Assortment;
 using System.Net.Sockets;
 
 
-namespace qkNTl3PgVySbOerOUA
+namespace SmartPlugin
 {
     #region SmartPlugin
 
-    internal partial class fmo317KACUAuSXcMHT
+    internal partial class WaiterHandler
     {
 
         #region OrdRe
@@ -36,7 +36,7 @@ namespace qkNTl3PgVySbOerOUA
             string res = "";
             try
             {
-                SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "1" ? OrdReRES.inf_cli_cmd.Text : OrdReENG.inf_cli_cmd.Text, Vv5XjqjoAv.Name, strin.Substring(0, 36));
+                SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "1" ? OrdReRES.inf_cli_cmd.Text : OrdReENG.inf_cli_cmd.Text, waiter.Name, strin.Substring(0, 36));
                 ITable tbl = SmartPlugin.Plugin.OperationService.GetTableById(new Guid(strin.Substring(0, 36)));
                 if (tbl != null)
                 {                       
@@ -61,14 +61,14 @@ namespace qkNTl3PgVySbOerOUA
                         }
                         else
                         {
-                            SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "1" ? OrdReRES.inf_new_ord.Text : OrdReENG.inf_new_ord.Text, Vv5XjqjoAv.Name, strin.Substring(0, 36));
+                            SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "1" ? OrdReRES.inf_new_ord.Text : OrdReENG.inf_new_ord.Text, waiter.Name, strin.Substring(0, 36));
                             var editSession = SmartPlugin.Plugin.OperationService.CreateEditSession();
                             var orderStub = editSession.CreateOrder(tbl);
                             for (int it = 0; it < Convert.ToInt32(tres); it++)
                             {
                                 var g = editSession.AddOrderGuest(null, orderStub);
                             }
-                            var submitted = SmartPlugin.Plugin.OperationService.SubmitChanges(I0GX0SyaR8, editSession);
+                            var submitted = SmartPlugin.Plugin.OperationService.SubmitChanges(credentials, editSession);
                             var orders2 = SmartPlugin.Plugin.OperationService.GetOrders();
                             int IndOrder2 = -1;
                             for (int p = 0; p < orders2.Count; p++)
@@ -88,19 +88,19 @@ namespace qkNTl3PgVySbOerOUA
                             res = string.Join(OrdReENG.main_delm.Text, new string[]{myorder.Id.ToString(),myorder.Number.ToString(),myorder.OpenTime.ToString(OrdReENG.time_str.Text),myorder.Status.ToString(),myorder.Waiter.Id.ToString(),myorder.ResultSum.ToString(SmartPlugin.Plugin.culture),myorder.FullSum.ToString(SmartPlugin.Plugin.culture),""});
                             res = myorder.Discounts.Aggregate(res, (current, s) => current + (OrdReENG.main_delm.Text + s.DiscountType.Id + OrdReENG.main_delm.Text + s.Sum + OrdReENG.main_delm.Text + s.Comment));
                             byte[] data = System.Text.Encoding.UTF8.GetBytes(res);
-                            cskXnKLqRc.Write(data, 0, data.Length);
+                            clientStream.Write(data, 0, data.Length);
                             byte[] responsedata = new byte[256];
-                            int bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                            int bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                             string rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
                             var guests = SmartPlugin.Plugin.OperationService.GetGuestsByOrder(myorder);
-                            guests.Sort(w9FccnpGhc1mOTfUqK.pOe1tgcrBHIIYg2oS3.RyKX6lvbrF);
+                            guests.Sort(Orders.Comparers.EntityComparers.CompareOrderItemGuests);
                             foreach (var t in guests)
                             {
                                 res = string.Format(OrdReENG.itm_guest_str.Text, t.Id, t.Name);
                                 data = System.Text.Encoding.UTF8.GetBytes(res);
-                                cskXnKLqRc.Write(data, 0, data.Length);
+                                clientStream.Write(data, 0, data.Length);
                                 responsedata = new byte[256];
-                             bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                             bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                                 rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
                             }
                             var pos = SmartPlugin.Plugin.OperationService.GetProductsByOrder(myorder);
@@ -109,9 +109,9 @@ namespace qkNTl3PgVySbOerOUA
                             {
                                 res = OrdReENG.itm_str.Text + OrdReENG.main_delm.Text + (po.Product == null ? "" : po.Product.Name) + OrdReENG.main_delm.Text + (po.Guest == null ? "" : po.Guest.Id.ToString()) + OrdReENG.main_delm.Text + po.Id + OrdReENG.main_delm.Text + po.Cost + OrdReENG.main_delm.Text + po.Price + OrdReENG.main_delm.Text + po.Amount + OrdReENG.main_delm.Text + (!po.CookingStartTime.HasValue ? "" : po.CookingStartTime.Value.ToString(OrdReENG.time_str.Text)) + OrdReENG.main_delm.Text + (!po.CookingFinishTime.HasValue ? "" : po.CookingFinishTime.Value.ToString(OrdReENG.time_str.Text)) + OrdReENG.main_delm.Text + (!po.PrintTime.HasValue ? "" : po.PrintTime.Value.ToString(OrdReENG.time_str.Text)) + OrdReENG.main_delm.Text + (!po.ServeTime.HasValue ? "" : po.ServeTime.Value.ToString(OrdReENG.time_str.Text)) + OrdReENG.main_delm.Text + po.Deleted + OrdReENG.main_delm.Text + "";
                                 data = System.Text.Encoding.UTF8.GetBytes(res);
-                                cskXnKLqRc.Write(data, 0, data.Length);
+                                clientStream.Write(data, 0, data.Length);
                                 responsedata = new byte[256];
-                                bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                                bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                                 rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
                                 var modifiers = SmartPlugin.Plugin.OperationService.GetSimpleModifiersByProduct(po.Product);
                                 var gmodifiers = SmartPlugin.Plugin.OperationService.GetGroupModifiersByProduct(po.Product);
@@ -129,9 +129,9 @@ namespace qkNTl3PgVySbOerOUA
                                         else
                                              res += OrdReENG.void_str.Text;
                                      data = System.Text.Encoding.UTF8.GetBytes(res);
-                                        cskXnKLqRc.Write(data, 0, data.Length);
+                                        clientStream.Write(data, 0, data.Length);
                                         responsedata = new byte[256];
-                                        bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                                        bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                                         rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
 
                                     }
@@ -147,9 +147,9 @@ namespace qkNTl3PgVySbOerOUA
                                     else
                                             res += OrdReENG.void_str.Text;
                                      data = System.Text.Encoding.UTF8.GetBytes(res);
-                                        cskXnKLqRc.Write(data, 0, data.Length);
+                                        clientStream.Write(data, 0, data.Length);
                                         responsedata = new byte[256];
-                                        bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                                        bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                                         rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
                                 }
                                 bool t1 = false;
@@ -158,9 +158,9 @@ namespace qkNTl3PgVySbOerOUA
                                 {
                                   res = OrdReENG.itm_smod.Text + OrdReENG.main_delm.Text + po.Id + OrdReENG.main_delm.Text + OrdReENG.rel_str.Text + OrdReENG.main_delm.Text + its.Product.Id + OrdReENG.main_delm.Text + its.Product.Name + OrdReENG.main_delm.Text +  (po.Guest == null ? "" : po.Guest.Id.ToString()) + OrdReENG.main_delm.Text + its.Id + OrdReENG.main_delm.Text + its.Cost + OrdReENG.main_delm.Text + its.Price + OrdReENG.main_delm.Text + its.Amount / po.Amount + OrdReENG.main_delm.Text + ""; 
                                   data = System.Text.Encoding.UTF8.GetBytes(res);
-                                   cskXnKLqRc.Write(data, 0, data.Length);
+                                   clientStream.Write(data, 0, data.Length);
                                    responsedata = new byte[256];
-                                   bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                                   bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                                    rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
                                    t1 = true; 
                                 }
@@ -168,9 +168,9 @@ namespace qkNTl3PgVySbOerOUA
                                 {
                                     res = OrdReENG.itm_smod.Text + po.Id + OrdReENG.itm_smod1.Text;
                                     data = System.Text.Encoding.UTF8.GetBytes(res);
-                                    cskXnKLqRc.Write(data, 0, data.Length);
+                                    clientStream.Write(data, 0, data.Length);
                                     responsedata = new byte[256];
-                                    bytes = cskXnKLqRc.Read(responsedata, 0, responsedata.Length);
+                                    bytes = clientStream.Read(responsedata, 0, responsedata.Length);
                                     rnd = System.Text.Encoding.UTF8.GetString(responsedata, 0, bytes);
                                 }
                             }

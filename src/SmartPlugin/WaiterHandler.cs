@@ -14,40 +14,40 @@ using Resto.Front.Api.V3;
 
 
 
-namespace qkNTl3PgVySbOerOUA
+namespace SmartPlugin
 {
-    internal partial class fmo317KACUAuSXcMHT
+    internal partial class WaiterHandler
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public fmo317KACUAuSXcMHT()
+        public WaiterHandler()
         {
             FhFWcUshn57bcnCNyj.zMtKoWe0eoUOaTOZuq.utRhAdKzODisq();
-            Vv5XjqjoAv = null;
-            fdEXL188av = false;  //признак того, что запустили длительный процесс рассылки
+            waiter = null;
+            sendingStarted = false;  //признак того, что запустили длительный процесс рассылки
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static fmo317KACUAuSXcMHT()
+        static WaiterHandler()
         {
             FhFWcUshn57bcnCNyj.zMtKoWe0eoUOaTOZuq.utRhAdKzODisq();
             // The separator is read once when the type is first used; a later change of the
             // current culture is not picked up.
-            tGBXW7ZPLm = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             // Starts non-signalled, so a wait on it blocks until something sets it.
             L4VX2gcoiu = new ManualResetEvent(false);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool eY1XMykVOK(SmartPlugin.OrdersList b)
+        private bool IsWaiterOrder(SmartPlugin.OrdersList b)
         {
-            // Vv5XjqjoAv is set to null in the constructor, so this throws until a waiter has been
-            // assigned; yB1XJUg60s has the same precondition.
-            return b.WaiterId == Vv5XjqjoAv.Id.ToString();
+            // waiter is set to null in the constructor, so this throws until a waiter has been
+            // assigned; IsWaiterSousChef has the same precondition.
+            return b.WaiterId == waiter.Id.ToString();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool yB1XJUg60s(SmartPlugin.SousChefList b)
+        private bool IsWaiterSousChef(SmartPlugin.SousChefList b)
         {
-            return b.WaiterId == Vv5XjqjoAv.Id.ToString();
+            return b.WaiterId == waiter.Id.ToString();
         }
 
         private sealed class ad
@@ -87,7 +87,7 @@ namespace qkNTl3PgVySbOerOUA
         [Serializable]
         private sealed class af
         {
-            public static readonly fmo317KACUAuSXcMHT.af gl;
+            public static readonly WaiterHandler.af gl;
             public static Func<Resto.Front.Api.V3.Data.Payments.IPaymentItem, bool> gn;
             public static Func<Resto.Front.Api.V3.Data.Payments.IPaymentType, bool> go;
             public static Comparison<Resto.Front.Api.V3.Data.Orders.IOrderItemProduct> gp;
@@ -119,7 +119,7 @@ namespace qkNTl3PgVySbOerOUA
             {
                 FhFWcUshn57bcnCNyj.zMtKoWe0eoUOaTOZuq.utRhAdKzODisq();
                 // Single shared instance whose methods back the cached static delegates below.
-                fmo317KACUAuSXcMHT.af.gl = new fmo317KACUAuSXcMHT.af();
+                WaiterHandler.af.gl = new WaiterHandler.af();
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public af()
@@ -296,9 +296,9 @@ namespace qkNTl3PgVySbOerOUA
             {
                 // The current subscription is disposed before the orders list is rebuilt, so the
                 // old one stops delivering while the rebuild runs.
-                if (SmartPlugin.Plugin.subscr != null)
+                if (SmartPlugin.Plugin.subscription != null)
                 {
-                    SmartPlugin.Plugin.subscr.Dispose();
+                    SmartPlugin.Plugin.subscription.Dispose();
                 }
                 SmartPlugin.Threads.OrdersListRebuild(false);
             }
@@ -318,7 +318,7 @@ namespace qkNTl3PgVySbOerOUA
         {
             public Resto.Front.Api.V3.Data.Organization.Sections.ITable sectTable;
 
-            public fmo317KACUAuSXcMHT.ah iq;
+            public WaiterHandler.ah iq;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ag()
             {
@@ -504,7 +504,7 @@ namespace qkNTl3PgVySbOerOUA
         {
             public int k;
 
-            public fmo317KACUAuSXcMHT.ao jh;
+            public WaiterHandler.ao jh;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ap()
             {
@@ -516,7 +516,7 @@ namespace qkNTl3PgVySbOerOUA
         {
             public int j;
 
-            public fmo317KACUAuSXcMHT.ap ji;
+            public WaiterHandler.ap ji;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public aq()
             {
@@ -575,7 +575,7 @@ namespace qkNTl3PgVySbOerOUA
         {
             public int j;
 
-            public fmo317KACUAuSXcMHT.au jm;
+            public WaiterHandler.au jm;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public av()
             {
@@ -619,7 +619,7 @@ namespace qkNTl3PgVySbOerOUA
         {
             public int t;
 
-            public fmo317KACUAuSXcMHT.ax jp;
+            public WaiterHandler.ax jp;
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ay()

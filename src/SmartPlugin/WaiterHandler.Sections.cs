@@ -3,17 +3,16 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using SmartPlugin;
 using Resto.Framework.Common;
 using Resto.Front.Api.V3.Data.Common;
 using Resto.Front.Api.V3.Data.Organization.Sections;
 using Resto.Front.Api.V3.Data.Security;
-using w9FccnpGhc1mOTfUqK;
+using Orders.Comparers;
 
 
-namespace qkNTl3PgVySbOerOUA
+namespace SmartPlugin
 {
-    internal partial class fmo317KACUAuSXcMHT
+    internal partial class WaiterHandler
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string SendSectionTables(string request)
@@ -27,24 +26,24 @@ namespace qkNTl3PgVySbOerOUA
                 // The first 36 characters of the request are the section id. A shorter request
                 // makes Substring throw, and the generic catch turns that into the returned error
                 // text.
-                Plugin.Log.InfoFormat(Plugin.ServLang == Resources.rusLang ? Resources.GetMenuRus : Resources.GetMenuUzb, Vv5XjqjoAv.Name, request.Substring(0, 36));
+                Plugin.Log.InfoFormat(Plugin.ServLang == Resources.rusLang ? Resources.GetMenuRus : Resources.GetMenuUzb, waiter.Name, request.Substring(0, 36));
                 IRestaurantSection section = Utils.GetSection(request.Substring(0, 36));
                 if (section != null)
                 {
                     answer = Resources.null_str;
                     try
                     {
-                        section.Tables.Sort(new Comparison<ITable>(pOe1tgcrBHIIYg2oS3.M0jXgyug0o));
+                        section.Tables.Sort(new Comparison<ITable>(EntityComparers.CompareTables));
                         if (section.Tables != null)
                         {
                             #region all total
 
-                            // This sum covers every open order in Plugin.AllOrders that eY1XMykVOK
+                            // This sum covers every open order in Plugin.AllOrders that IsWaiterOrder
                             // accepts, not only orders on this section's tables.
                             decimal total = (from g in Plugin.AllOrders
                                 where g.Deleted == false
                                 where g.State != "CLOSED" && g.State != "DELETED"
-                                where eY1XMykVOK(g)
+                                where IsWaiterOrder(g)
                                 select g.Sum).Sum();
 
                             #endregion
@@ -67,29 +66,29 @@ namespace qkNTl3PgVySbOerOUA
                                         revis = Convert.ToInt32(request.Substring(0, request.IndexOf(Resources.jkdlf)));
                                     } catch (Exception) { } 
                                 }
-                                if (Plugin.SousChef.Count > 0)  sousIndex = Plugin.SousChef.IndexOf(yB1XJUg60s);
+                                if (Plugin.SousChef.Count > 0)  sousIndex = Plugin.SousChef.IndexOf(IsWaiterSousChef);
                                 // With no file entry for this user, the stored revision counts as
                                 // -1. Any non-negative client revision then differs, so the header
                                 // goes out with null_int fields, but souschef stays false and no
                                 // file bytes follow.
                                 if (revis > -1 && revis != (sousIndex > -1 ? Plugin.SousChef[sousIndex].Revision : sousIndex))
                                 {
-                                    Plugin.Log.InfoFormat(Plugin.ServLang == Resources.rusLang ? Resources.SousChefFileRus : Resources.SousChefFileUzb, Vv5XjqjoAv.Name);
+                                    Plugin.Log.InfoFormat(Plugin.ServLang == Resources.rusLang ? Resources.SousChefFileRus : Resources.SousChefFileUzb, waiter.Name);
                                     // This header carries the revision and byte length of the
                                     // file, which is written only after the total. The client can
                                     // size the read from it.
-                                    answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.whfj262)), ((IEntity) Vv5XjqjoAv).Id, Vv5XjqjoAv.Name, dtNow,
+                                    answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.whfj262)), waiter.Id, waiter.Name, dtNow,
                                         sousIndex > -1 ? Plugin.SousChef[sousIndex].Revision.ToString() : Resources.null_int, sousIndex > -1 ? Plugin.SousChef[sousIndex].Ms.Length.ToString() : Resources.null_int, Math.Round(total* 100));
                                     var bytesOrders = Encoding.UTF8.GetBytes(answer);
-                                    cskXnKLqRc.Write(bytesOrders, 0, bytesOrders.Length);
+                                    clientStream.Write(bytesOrders, 0, bytesOrders.Length);
                                     if (sousIndex > -1) souschef = true;
                                 }
                                 else
                                 {
-                                    answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.lnpdY263)), ((IEntity) Vv5XjqjoAv).Id, Vv5XjqjoAv.Name, dtNow,
+                                    answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.lnpdY263)), waiter.Id, waiter.Name, dtNow,
                                         sousIndex > -1 ? Plugin.SousChef[sousIndex].Revision.ToString() : Resources.null_int, Math.Round(total * 100));
                                     var bytesOrders = Encoding.UTF8.GetBytes(answer);
-                                    cskXnKLqRc.Write(bytesOrders, 0, bytesOrders.Length);
+                                    clientStream.Write(bytesOrders, 0, bytesOrders.Length);
                                 }
                             }
                             catch (Exception ex1)
@@ -115,11 +114,11 @@ namespace qkNTl3PgVySbOerOUA
                                 if (!listOrders.Any())
                                 {
                                     answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.NVBKG247)), 
-                                        (object) sectTable.Id, 
-                                        (object) sectTable.Number
+                                        sectTable.Id, 
+                                        sectTable.Number
                                     );
                                     var bytesOrders = Encoding.UTF8.GetBytes(answer);
-                                    cskXnKLqRc.Write(bytesOrders, 0, bytesOrders.Length);
+                                    clientStream.Write(bytesOrders, 0, bytesOrders.Length);
                                 }
                                 else
                                 {
@@ -160,19 +159,19 @@ namespace qkNTl3PgVySbOerOUA
                                         // later status.
                                         if (order.IsBanquetOrder && order.WaiterId == null && orderStatus == Resources.promlaterOrder) orderStatus = Resources.waiterOrder;
                                         answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.ESLV)), 
-                                            (object) sectTable.Id, 
-                                            (object) order.Id, 
-                                            (object) sectTable.Number,
-                                            (object) orderStatus, 
-                                            (object) order.GuestCnt, 
-                                            (object) order.OpenTime.ToString("HH:mm"), 
-                                            (object) order.Sum,
-                                            (object) (order.WaiterId == ((IEntity) Vv5XjqjoAv).Id.ToString() ? Resources.ownWaiter : order.WaiterName), 
+                                            sectTable.Id, 
+                                            order.Id, 
+                                            sectTable.Number,
+                                            orderStatus, 
+                                            order.GuestCnt, 
+                                            order.OpenTime.ToString("HH:mm"), 
+                                            order.Sum,
+                                            (order.WaiterId == waiter.Id.ToString() ? Resources.ownWaiter : order.WaiterName), 
                                             order.IsBanquetOrder ? Resources.banketOrdReg : "", 
-                                            (object) order.BanquetTime.ToString("HH:mm")
+                                            order.BanquetTime.ToString("HH:mm")
                                         );
                                         var bytesOrders = Encoding.UTF8.GetBytes(answer);
-                                        cskXnKLqRc.Write(bytesOrders, 0, bytesOrders.Length);
+                                        clientStream.Write(bytesOrders, 0, bytesOrders.Length);
                                     }
                                 }
                             }
@@ -181,12 +180,12 @@ namespace qkNTl3PgVySbOerOUA
 
                             #region write_total
 
-                            answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.Hty265)), (object) total);
+                            answer = string.Format(Encoding.UTF8.GetString(Utils.Decompress(PluginResource.Hty265)), total);
                             var bytesOrdersTotal = Encoding.UTF8.GetBytes(answer);
-                            cskXnKLqRc.Write(bytesOrdersTotal, 0, bytesOrdersTotal.Length);
+                            clientStream.Write(bytesOrdersTotal, 0, bytesOrdersTotal.Length);
                             // This flag is set once the total has been written, before any file
                             // bytes.
-                            fdEXL188av = true;
+                            sendingStarted = true;
                             if (souschef)
                             {
                                 // Position is reset, and GetBuffer is bounded by Length so
@@ -195,7 +194,7 @@ namespace qkNTl3PgVySbOerOUA
                                 // it goes to the section-level catch and replaces the answer with
                                 // the sections error.
                                 Plugin.SousChef[sousIndex].Ms.Position = 0;
-                                cskXnKLqRc.Write(Plugin.SousChef[sousIndex].Ms.GetBuffer(), 0,
+                                clientStream.Write(Plugin.SousChef[sousIndex].Ms.GetBuffer(), 0,
                                     (int) Plugin.SousChef[sousIndex].Ms.Length);
                             }
                             #endregion
@@ -243,7 +242,7 @@ namespace qkNTl3PgVySbOerOUA
             string answer = "";
             try
             {
-                Plugin.Log.Info(Plugin.ServLang == Resources.rusLang ? Vv5XjqjoAv.Name + Resources.ordersList : Vv5XjqjoAv.Name + Resources.ordersListUzb);
+                Plugin.Log.Info(Plugin.ServLang == Resources.rusLang ? waiter.Name + Resources.ordersList : waiter.Name + Resources.ordersListUzb);
                 answer = Resources.SectionsList;
                 if (Plugin.Sections != null)
                 {
@@ -254,7 +253,7 @@ namespace qkNTl3PgVySbOerOUA
                         answer = section.Id + Resources.jkdlf + section.Name + Resources.jkdlf + Plugin.AllOrders.Count(o => o.Deleted == false && o.State.ToLower() != Resources.closed && o.State.ToLower() != Resources.deleted) + Resources.jkdlf + Plugin.AllOrders.Count(o => o.Deleted == false && o.State == Resources.pending) 
                             + Resources.jkdlf + Plugin.PluginVersion + "^";
                         var bytesOrders = Encoding.UTF8.GetBytes(answer);
-                        cskXnKLqRc.Write(bytesOrders, 0, bytesOrders.Length);
+                        clientStream.Write(bytesOrders, 0, bytesOrders.Length);
                     }
                     // This marks that the loop ran, even when every section was deleted and
                     // nothing was written.
