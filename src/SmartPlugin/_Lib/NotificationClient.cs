@@ -13,8 +13,6 @@ using Resto.Front.Api.V4.Data.Organization.Sections;
 using Resto.Front.Api.V4.Data.Orders;
 using Resto.Front.Api.V4.Data.Payments;
 
-using talreRex = SmartPlugin.Plugin;
-
 namespace SmartPlugin._Lib
 {
     internal partial class NotificationClient
@@ -52,13 +50,13 @@ namespace SmartPlugin._Lib
         {
             try
             {
-                XmlSettings settings = new XmlSettings(talreRex.PluginConfigsPath + "Config.xml");
+                XmlSettings settings = new XmlSettings(Plugin.PluginConfigsPath + "Config.xml");
                 connectDone.Reset();
                 client = new TcpClient();
                 client.BeginConnect(settings.GetValue("ServerHost", "Config"), Convert.ToInt32(settings.GetValue("ServerPort", "Config")), new AsyncCallback(ConnectCallback), client);
                 if (!connectDone.WaitOne(20000, false) || !isConnected)
                 {
-                    talreRex.Log.Error(talreRex.ServLang == "en" ? "The notification server is not reachable." : "Сервер уведомлений недоступен.");
+                    Plugin.Log.Error(Plugin.ServLang == "en" ? "The notification server is not reachable." : "Сервер уведомлений недоступен.");
                     return;
                 }
                 stream = client.GetStream();
@@ -79,13 +77,13 @@ namespace SmartPlugin._Lib
                     }
                     catch (Exception ex)
                     {
-                        talreRex.Log.Error(notification, ex);
+                        Plugin.Log.Error(notification, ex);
                     }
                 }
             }
             catch (Exception ex)
             {
-                if (isActive) talreRex.Log.Error(talreRex.ServLang == "en" ? "Notifications stopped." : "Уведомления остановлены.", ex);
+                if (isActive) Plugin.Log.Error(Plugin.ServLang == "en" ? "Notifications stopped." : "Уведомления остановлены.", ex);
             }
         }
 
@@ -146,11 +144,11 @@ namespace SmartPlugin._Lib
 
             string authPassword = "PASSWORD_PLACEHOLDER";
 
-            string request = string.Format(@"<request id=""97921"" ver=""" + (talreRex.ServLang == "en" ? "en-GB" : "ru-RU") + @""">
+            string request = string.Format(@"<request id=""97921"" ver=""" + (Plugin.ServLang == "en" ? "en-GB" : "ru-RU") + @""">
 <general_section><user>{3}</user><password>{4}</password></general_section>
 <request_section li_ver=""{0}"" sm_ver=""{1}"" fnl_ver=""0.0.0.0.1"" fnl_inst=""{2}""></request_section>
 <data_section><authPIN>1</authPIN><btusnum>{5}</btusnum></data_section>
-</request>", talreRex.BraratroVersion, talreRex.PluginVersion, finalVersion, "OrderServ", authPassword, "MGR01");
+</request>", Plugin.BraratroVersion, Plugin.PluginVersion, finalVersion, "OrderServ", authPassword, "MGR01");
 
             // The frame sent is the request length, then "><", then the request. The length is
             // counted in UTF-16 chars before encoding, so it matches the byte count only while the
@@ -158,7 +156,7 @@ namespace SmartPlugin._Lib
             request = request.Length + "><" + request;
 
             // The password is masked before the request is logged, and only in debug mode.
-            if (talreRex.DebugMode) talreRex.Log.Info(request.Replace(authPassword, "***"));
+            if (Plugin.DebugMode) Plugin.Log.Info(request.Replace(authPassword, "***"));
 
             byte[] data = Encoding.UTF8.GetBytes(request);
 
@@ -205,7 +203,7 @@ namespace SmartPlugin._Lib
                 }
 
             }
-            talreRex.Log.Info(talreRex.ServLang == "en" ? "Incoming notification (code=" + code + ", waiter=" + waiterId + ", table=" + tableId + ", order=" + orderId + ", msg=" + msg + ")" : "Пришло уведомление (code=" + code + ", waiter=" + waiterId + ", table=" + tableId + ", order=" + orderId + ", msg=" + msg + ")");
+            Plugin.Log.Info(Plugin.ServLang == "en" ? "Incoming notification (code=" + code + ", waiter=" + waiterId + ", table=" + tableId + ", order=" + orderId + ", msg=" + msg + ")" : "Пришло уведомление (code=" + code + ", waiter=" + waiterId + ", table=" + tableId + ", order=" + orderId + ", msg=" + msg + ")");
 
             switch (code)
             {
@@ -218,33 +216,33 @@ namespace SmartPlugin._Lib
                         // notification carries an empty waiter name.
                         if (waiterId.Length > 0)
                         {
-                            waiter = talreRex.OperationService.TryGetUserById(new Guid(waiterId));
+                            waiter = Plugin.OperationService.TryGetUserById(new Guid(waiterId));
 
                             if (waiter == null)
                             {
-                                talreRex.OperationService.AddErrorMessage(@"Нет такого официанта!");
+                                Plugin.OperationService.AddErrorMessage(@"Нет такого официанта!");
                                 return string.Format("");
                             }
                         }
 
                         // An empty or malformed table id makes the Guid constructor throw, and the
                         // catch turns that into an error response.
-                        ITable table = talreRex.OperationService.TryGetTableById(new Guid(tableId));
+                        ITable table = Plugin.OperationService.TryGetTableById(new Guid(tableId));
 
                         if (table == null)
                         {
-                            talreRex.OperationService.AddErrorMessage("В этом ресторане нет такого стола.");
+                            Plugin.OperationService.AddErrorMessage("В этом ресторане нет такого стола.");
                             return string.Format("");
                         }
 
                         // The waiter id is kept only if the waiter has an entry in waiterCreds.
                         // The name from the user lookup is kept either way.
-                        if (waiterId.Length > 0 && talreRex.waiterCreds.All(creds => creds.Waiter.Id.ToString() != waiterId)) waiterId = "";
+                        if (waiterId.Length > 0 && Plugin.waiterCreds.All(creds => creds.Waiter.Id.ToString() != waiterId)) waiterId = "";
 
                         // A table outside every section gives an empty section name, not a
                         // failure.
                         var section = Threads.GetSectionByTable(table);
-                        talreRex.Notifications.Add
+                        Plugin.Notifications.Add
                         (
                             new Notification()
                             {
@@ -261,8 +259,8 @@ namespace SmartPlugin._Lib
                     }
                     catch (Exception ex)
                     {
-                        talreRex.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление выхода (code={0}, msg={1})(waiterId={2})(tableId={3})", code, msg, waiterId, tableId));
-                        talreRex.Log.Error(string.Format("Не могу создать уведомление выхода (code={0}, msg={1})(waiterId={2})(tableId={3})", code, msg, waiterId, tableId), ex);
+                        Plugin.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление выхода (code={0}, msg={1})(waiterId={2})(tableId={3})", code, msg, waiterId, tableId));
+                        Plugin.Log.Error(string.Format("Не могу создать уведомление выхода (code={0}, msg={1})(waiterId={2})(tableId={3})", code, msg, waiterId, tableId), ex);
                         // The exception message goes into the attribute unescaped.
                         return string.Format("<response><error type=\"{0}\"></error></response>", ex.Message);
                     }
@@ -270,22 +268,22 @@ namespace SmartPlugin._Lib
                 case "2":
                     try
                     {
-                        IOrder order = talreRex.OperationService.TryGetOrderById(new Guid(orderId));
+                        IOrder order = Plugin.OperationService.TryGetOrderById(new Guid(orderId));
 
                         if (order == null)
                         {
-                            talreRex.OperationService.AddErrorMessage(@"Нет такого заказа в этом ресторане.");
+                            Plugin.OperationService.AddErrorMessage(@"Нет такого заказа в этом ресторане.");
                             return string.Format("");
                         }
                         // The order's table is looked up here and again below for its number.
                         var section = Threads.GetSectionByTable(OrderHelper.GetTable(order));
-                        talreRex.Notifications.Add
+                        Plugin.Notifications.Add
                         (
                             new Notification()
                             {
                                 DateTime = DateTime.Now,
                                 Type = code,
-                                Waiterid = (order.Waiter == null || talreRex.waiterCreds.All(creds => creds.Waiter.Id.ToString() != order.Waiter.Id.ToString())) ? "" : order.Waiter.Id.ToString(),
+                                Waiterid = (order.Waiter == null || Plugin.waiterCreds.All(creds => creds.Waiter.Id.ToString() != order.Waiter.Id.ToString())) ? "" : order.Waiter.Id.ToString(),
                                 Waitername = (order.Waiter == null) ? "" : order.Waiter.Name,
                                 Table = OrderHelper.GetTable(order).Number.ToString(),
                                 Section = section == null ? "" : section.Name,
@@ -296,16 +294,16 @@ namespace SmartPlugin._Lib
                     }
                     catch (Exception ex)
                     {
-                        talreRex.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2}): {3}", code, msg, orderId, ex.Message));
-                        talreRex.Log.Error(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2})", code, msg, orderId), ex);
+                        Plugin.OperationService.AddErrorMessage(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2}): {3}", code, msg, orderId, ex.Message));
+                        Plugin.Log.Error(string.Format("Не могу создать уведомление вызова (code={0}, msg={1})(orderId={2})", code, msg, orderId), ex);
                         return string.Format("<response><error type=\"{0}\"></error></response>", ex.Message);
                     }
                     break;
                 // Any other code, including a missing one, is logged, shown to staff and answered
                 // with an error response.
                 default:
-                    talreRex.Log.Error("Неизвестный код уведомления.");
-                    talreRex.OperationService.AddErrorMessage(@"Неизвестный код уведомления.");
+                    Plugin.Log.Error("Неизвестный код уведомления.");
+                    Plugin.OperationService.AddErrorMessage(@"Неизвестный код уведомления.");
 
                     return "<response><error type=\"Неизвестный код уведомления.\"></error></response>";
             }

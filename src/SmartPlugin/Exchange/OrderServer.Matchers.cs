@@ -3,7 +3,7 @@ using Resto.Front.Api.V3.Data.Brd;
 using Resto.Front.Api.V3.Data.Organization;
 using Resto.Front.Api.V3.Data.Organization.Sections;
 using Resto.Front.Api.V3.Data.Payments;
-namespace talreRex
+namespace SmartPlugin.Exchange
 {
 	internal partial class OrderServer
 	{
