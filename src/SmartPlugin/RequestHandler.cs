@@ -53,24 +53,24 @@ namespace SmartPlugin
             return string.Format("\r\n<![CDATA[{0}]]>\r\n", Encoding.UTF8.GetString(((MemoryStream)inner.clientStream).ToArray()));
         }
 
-        #region alt_ominous
+        #region Requests
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        void ProcessRequest(string b)
+        void ProcessRequest(string request)
         {
             string res = "";
-            bool js = b.IndexOf("<![CDATA[") >= 0;
+            bool js = request.IndexOf("<![CDATA[") >= 0;
             byte[] response;
             try
             {
 
-                if (js) SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Входящий запрос JS-плагин:\r\n\r\n{0}\r\n" : "JS-plugin request:\r\n\r\n{0}\r\n", b);
-                else SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Входящий запрос:\r\n\r\n<{0} {1}=\"{2}\">\r\n" : "Request:\r\n\r\n<{0} {1}=\"{2}\">\r\n", "Command", "Name", b);
-                string sSoftware = "", sType = "", sCmd = "", s1 = "";
+                if (js) SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Входящий запрос JS-плагин:\r\n\r\n{0}\r\n" : "JS-plugin request:\r\n\r\n{0}\r\n", request);
+                else SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Входящий запрос:\r\n\r\n<{0} {1}=\"{2}\">\r\n" : "Request:\r\n\r\n<{0} {1}=\"{2}\">\r\n", "Command", "Name", request);
+                string sSoftware = "", sType = "", sCmd = "", appVersion = "";
                 XmlDocument document = new XmlDocument();
                 document.XmlResolver = null;
-                document.LoadXml(b);
-                if (b.CompareTo(string.Empty) != 0)
+                document.LoadXml(request);
+                if (request.CompareTo(string.Empty) != 0)
                 {
                     if (js) res = handleJS(document);
                     else
@@ -93,10 +93,10 @@ namespace SmartPlugin
                                 }
                                 else if (attribute.Name.CompareTo("AppVer") == 0)
                                 {
-                                    s1 = attribute.Value;
+                                    appVersion = attribute.Value;
                                 }
                             }
-                        SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Распарсил Входящий запрос:\r\n\r\n<{0} {1}=\"{2}\">\r\n - {3} - {4} - {5}" : "Request splits:\r\n\r\n<{0} {1}=\"{2}\">\r\n - {3}@ - {4}@ - {5}@", "Command", "Name", sSoftware, sType, sCmd, s1 == "" ? "" : "(" + s1 + " version. AB)");
+                        SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Распарсил Входящий запрос:\r\n\r\n<{0} {1}=\"{2}\">\r\n - {3} - {4} - {5}" : "Request splits:\r\n\r\n<{0} {1}=\"{2}\">\r\n - {3}@ - {4}@ - {5}@", "Command", "Name", sSoftware, sType, sCmd, appVersion == "" ? "" : "(" + appVersion + " version. AB)");
                         switch (sType)
                         {
                             case "REQUEST":
@@ -192,12 +192,12 @@ namespace SmartPlugin
                                             client.Close();
                                             if (responseData.IndexOf("<NumStateChange>") >= 0)
                                             {
-                                                XmlDocument document_4 = new XmlDocument();
-                                                document_4.XmlResolver = null;
-                                                document_4.LoadXml(responseData);
+                                                XmlDocument responseDocument = new XmlDocument();
+                                                responseDocument.XmlResolver = null;
+                                                responseDocument.LoadXml(responseData);
                                                 if (responseData.CompareTo(string.Empty) != 0)
                                                 {
-                                                    XmlNode commandNode = document_4.GetElementsByTagName("Command")[0];
+                                                    XmlNode commandNode = responseDocument.GetElementsByTagName("Command")[0];
                                                     foreach (XmlNode node in commandNode.ChildNodes)
                                                     {
                                                         if (node.Name.CompareTo("NumStateChange") == 0)
@@ -230,11 +230,11 @@ namespace SmartPlugin
                                 res = string.Format("<Command Name=\"{0}\" SoftwareVersion=\"{1}\" HostIP=\"{2}\" Port3000=\"{3}\" StateChange=\"{4}\" Payment=\"{5}\" Device=\"{6}\" PaymentName=\"{7}\"/>", sSoftware, sVersion, sABHost3000, sABPort3000, sNumStateChange, sNumStatePayment, sDevice, sPaymentMode);
                                 break;
                             case "DISPOSE":
-                                var sABDevicesIndexsEmplo = document.GetElementsByTagName("Employee")[0].InnerText;
+                                var employeePin = document.GetElementsByTagName("Employee")[0].InnerText;
 
                                 try
                                 {
-                                    userCredentials = SmartPlugin.Plugin.OperationService.AuthenticateByPin(sABDevicesIndexsEmplo);
+                                    userCredentials = SmartPlugin.Plugin.OperationService.AuthenticateByPin(employeePin);
                                 }
                                 catch (Exception authEx)
                                 {
@@ -245,19 +245,19 @@ namespace SmartPlugin
                                 if (!SmartPlugin.Plugin.ABDevices.Contains(sSoftware))
                                 {
                                     SmartPlugin.Plugin.ABDevices.Add(sSoftware);
-                                    SmartPlugin.Plugin.ABPins.Add(sABDevicesIndexsEmplo);
+                                    SmartPlugin.Plugin.ABPins.Add(employeePin);
                                 }
                                 else
                                 {
-                                    SmartPlugin.Plugin.ABPins[SmartPlugin.Plugin.ABDevices.IndexOf(sSoftware)] = sABDevicesIndexsEmplo;
+                                    SmartPlugin.Plugin.ABPins[SmartPlugin.Plugin.ABDevices.IndexOf(sSoftware)] = employeePin;
                                 }
 
                                 if (userCredentials != null)
                                 {
-                                    IUser workers = SmartPlugin.Plugin.OperationService.GetUser(userCredentials);
+                                    IUser user = SmartPlugin.Plugin.OperationService.GetUser(userCredentials);
 
-                                    SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Пользователь {0} зашел в SBMenu({1})" : "User {0} logged into SBMenu({1})", sABDevicesIndexsEmplo, workers.Name);
-                                    string nane_base64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(workers.Name));
+                                    SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Пользователь {0} зашел в SBMenu({1})" : "User {0} logged into SBMenu({1})", employeePin, user.Name);
+                                    string name64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(user.Name));
                                     string tables = "";
 
                                     if (SmartPlugin.Plugin.Sections != null)
@@ -284,7 +284,7 @@ namespace SmartPlugin
                                                         if (status != "NewOrder" && status != "") tables += "<table num=\"" + section.Tables[i].Number + "\"/>";
                                                     }
                                                 }
-                                                res = string.Format("<Command Name=\"{0}\" Employee=\"{1}\" Name64=\"{2}\">{3}</Command>", sSoftware, sABDevicesIndexsEmplo, nane_base64, tables);
+                                                res = string.Format("<Command Name=\"{0}\" Employee=\"{1}\" Name64=\"{2}\">{3}</Command>", sSoftware, employeePin, name64, tables);
                                             }
                                             catch (Exception e)
                                             {
@@ -296,17 +296,17 @@ namespace SmartPlugin
                                 }
                                 else
                                 {
-                                    SmartPlugin.Plugin.Log.ErrorFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Не смог зайти из рабочего места АБ кассиром:{0}" : "Couldn't log from arm of the AB: {0}", sABDevicesIndexsEmplo);
+                                    SmartPlugin.Plugin.Log.ErrorFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Не смог зайти из рабочего места АБ кассиром:{0}" : "Couldn't log from arm of the AB: {0}", employeePin);
                                     res = "<Command Name=\"" + sSoftware + "\" Command=\"CloseAB\"/>";
                                 }
                                 break;
                             case "FINDORDER":
-                                var t1 = document.GetElementsByTagName("CheckNum")[0].InnerText;
+                                var checkNum = document.GetElementsByTagName("CheckNum")[0].InnerText;
                                 var getOrders = SmartPlugin.Plugin.OperationService.GetOrders();
                                 int foundOrderIndex = -1;
                                 for (int i = 0; i < getOrders.Count; i++)
                                 {
-                                    if (t1 == OrderHelper.GetOrder(getOrders[i]).Number.ToString() && getOrders[i].Status.ToString().ToLower() != "deleted" && getOrders[i].Status.ToString().ToLower() != "closed")
+                                    if (checkNum == OrderHelper.GetOrder(getOrders[i]).Number.ToString() && getOrders[i].Status.ToString().ToLower() != "deleted" && getOrders[i].Status.ToString().ToLower() != "closed")
                                     {
                                         foundOrderIndex = i;
                                     }
@@ -335,13 +335,13 @@ namespace SmartPlugin
                                         List<IPaymentItem> payments = SmartPlugin.Plugin.OperationService.GetPaymentsByOrder(desiredOrder);
                                         string isPaid = "false";
                                         if (payments.Any(p => p.Type.Kind == PaymentTypeKind.External)) isPaid = "true";
-                                        res = string.Format("<Command Name=\"{0}\" Order=\"{1}\" OrderID=\"{2}\" OpenTime=\"{3}\" Guests=\"{4}\" Products=\"{5}\" CheckSum=\"{6}\" CheckRest=\"{7}\" OrderStatus=\"{8}\"/>", sSoftware, t1, OrderHelper.GetOrder(desiredOrder).Id, openTimeString, numberGuests, numberProducts, sCheckSum, sCheckSumResult, isPaid);
+                                        res = string.Format("<Command Name=\"{0}\" Order=\"{1}\" OrderID=\"{2}\" OpenTime=\"{3}\" Guests=\"{4}\" Products=\"{5}\" CheckSum=\"{6}\" CheckRest=\"{7}\" OrderStatus=\"{8}\"/>", sSoftware, checkNum, OrderHelper.GetOrder(desiredOrder).Id, openTimeString, numberGuests, numberProducts, sCheckSum, sCheckSumResult, isPaid);
 
                                         try
                                         {
-                                            ICredentials workers = SmartPlugin.Plugin.OperationService.AuthenticateByPin(SmartPlugin.Plugin.ABPins[SmartPlugin.Plugin.ABDevices.IndexOf(sSoftware)].ToString());
-                                            IOrderItemGuest addGuest = SmartPlugin.Plugin.OperationService.AddOrderGuest(null, desiredOrder, workers);
-                                            SmartPlugin.Plugin.OperationService.DeleteOrderGuest(desiredOrder, addGuest, workers);
+                                            ICredentials credentials = SmartPlugin.Plugin.OperationService.AuthenticateByPin(SmartPlugin.Plugin.ABPins[SmartPlugin.Plugin.ABDevices.IndexOf(sSoftware)].ToString());
+                                            IOrderItemGuest addGuest = SmartPlugin.Plugin.OperationService.AddOrderGuest(null, desiredOrder, credentials);
+                                            SmartPlugin.Plugin.OperationService.DeleteOrderGuest(desiredOrder, addGuest, credentials);
                                         }
                                         catch (Exception ex)
                                         {
@@ -349,7 +349,7 @@ namespace SmartPlugin
                                             {
                                                 if (SmartPlugin.Plugin.OperationService != null)
                                                 {
-                                                    string mesg = string.Format(SmartPlugin.Plugin.ServLang == "RUS" ? "Отменен заказ №{0} закрытый пользователем {1}." : "Deleted order No.{0} of closed user {1}.", desiredOrder.Number, t1);
+                                                    string mesg = string.Format(SmartPlugin.Plugin.ServLang == "RUS" ? "Отменен заказ №{0} закрытый пользователем {1}." : "Deleted order No.{0} of closed user {1}.", desiredOrder.Number, checkNum);
                                                     SmartPlugin.Plugin.OperationService.AddErrorMessage(mesg);
                                                 }
 
@@ -370,26 +370,26 @@ namespace SmartPlugin
                                 break;
                             case "PAYMENT":
                                 var tmpOrderNumber = document.GetElementsByTagName("CheckNum")[0].InnerText;
-                                var nOrderNumberPayment = document.GetElementsByTagName("SumPayment")[0].InnerText;
-                                var getOrders_1 = SmartPlugin.Plugin.OperationService.GetOrders();
-                                int desiredOrderIndex_1 = -1;
-                                for (int i = 0; i < getOrders_1.Count; i++)
+                                var sumPaymentText = document.GetElementsByTagName("SumPayment")[0].InnerText;
+                                var ordersToPay = SmartPlugin.Plugin.OperationService.GetOrders();
+                                int orderToPayIndex = -1;
+                                for (int i = 0; i < ordersToPay.Count; i++)
                                 {
-                                    if (tmpOrderNumber == OrderHelper.GetOrder(getOrders_1[i]).Number.ToString() && getOrders_1[i].Status.ToString().ToLower() != "deleted" && getOrders_1[i].Status.ToString().ToLower() != "closed")
+                                    if (tmpOrderNumber == OrderHelper.GetOrder(ordersToPay[i]).Number.ToString() && ordersToPay[i].Status.ToString().ToLower() != "deleted" && ordersToPay[i].Status.ToString().ToLower() != "closed")
                                     {
-                                        desiredOrderIndex_1 = i;
+                                        orderToPayIndex = i;
                                     }
                                 }
 
                                 try
                                 {
-                                    if (desiredOrderIndex_1 >= 0)
+                                    if (orderToPayIndex >= 0)
                                     {
-                                        ICredentials workers = SmartPlugin.Plugin.OperationService.AuthenticateByPin(SmartPlugin.Plugin.ABPins[SmartPlugin.Plugin.ABDevices.IndexOf(sSoftware)].ToString());
-                                        IPaymentType boxedPaymentType;
+                                        ICredentials credentials = SmartPlugin.Plugin.OperationService.AuthenticateByPin(SmartPlugin.Plugin.ABPins[SmartPlugin.Plugin.ABDevices.IndexOf(sSoftware)].ToString());
+                                        IPaymentType paymentType;
                                         try
                                         {
-                                            boxedPaymentType = SmartPlugin.Plugin.OperationService.GetPaymentTypes().Last(p => p.Kind == PaymentTypeKind.External);
+                                            paymentType = SmartPlugin.Plugin.OperationService.GetPaymentTypes().Last(p => p.Kind == PaymentTypeKind.External);
                                         }
                                         catch (Exception paymentTypeEx)
                                         {
@@ -400,17 +400,17 @@ namespace SmartPlugin
                                         }
 
 
-                                        decimal sumPayment = nOrderNumberPayment == "NumStateChange" ? getOrders_1[desiredOrderIndex_1].ResultSum : Convert.ToDecimal(nOrderNumberPayment, SmartPlugin.Plugin.culture);
+                                        decimal sumPayment = sumPaymentText == "NumStateChange" ? ordersToPay[orderToPayIndex].ResultSum : Convert.ToDecimal(sumPaymentText, SmartPlugin.Plugin.culture);
                                         SmartPlugin.Plugin.Log.InfoFormat(SmartPlugin.Plugin.ServLang == "RUS" ? "Способ оплаты:\"{0}\". Внесение наличных в размере {2} в заказ №{1}"
                                             : "Payment metod:\"{0}\". External Cash» in the amount of {2} to order No. {1}",
-                                            boxedPaymentType.Name, getOrders_1[desiredOrderIndex_1].Number,
+                                            paymentType.Name, ordersToPay[orderToPayIndex].Number,
                                             sumPayment);
                                         SmartPlugin.Plugin.OperationService.AddPaymentItem(
                                             sumPayment,
                                             null,
-                                            boxedPaymentType,
-                                            getOrders_1[desiredOrderIndex_1],
-                                            workers
+                                            paymentType,
+                                            ordersToPay[orderToPayIndex],
+                                            credentials
                                             );
 
                                         res = "<Command Name=\"" + sSoftware + "\" Command=\"CloseOrder\"/>";
@@ -434,8 +434,8 @@ namespace SmartPlugin
                 }
                 else
                 {
-                    SmartPlugin.Plugin.Log.Error(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса:" + b : "Wrong query:" + b);
-                    if (js) res = string.Format("\r\n<![CDATA[{0}]]>\r\n", string.Format(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса: <{0} {1}=\"{2}\">" : "Wrong query: <{0} {1}=\"{2}\">", "Command", "Name", b));
+                    SmartPlugin.Plugin.Log.Error(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса:" + request : "Wrong query:" + request);
+                    if (js) res = string.Format("\r\n<![CDATA[{0}]]>\r\n", string.Format(SmartPlugin.Plugin.ServLang == "RUS" ? "Неверный формат запроса: <{0} {1}=\"{2}\">" : "Wrong query: <{0} {1}=\"{2}\">", "Command", "Name", request));
                     else res = "<Command Name=\"kkmsrv\" Command=\"Error\"/>";
                 }
             }
@@ -452,6 +452,6 @@ namespace SmartPlugin
 
 
 
-        #endregion alt_ominous
+        #endregion Requests
     }
 }
