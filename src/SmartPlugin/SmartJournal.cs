@@ -112,12 +112,12 @@ namespace SmartPlugin
         {
             WaiterId = null;
             // Starts empty so items can be appended at once.
-            SousChefElem1 = new List<SousChefElem> { };
+            SousChefElems = new List<SousChefElem> { };
             Revision = 0;
             SousChefXml = null;
         }
         public string WaiterId { get; set; }
-        public List<SousChefElem> SousChefElem1 { get; set; }
+        public List<SousChefElem> SousChefElems { get; set; }
         public int Revision { get; set; }
         public XElement SousChefXml { get; set; }
     }

@@ -138,9 +138,7 @@ namespace SmartPlugin._Lib
 
         private void SendAuthRequest()
         {
-            string finalVersion = "";
-
-            finalVersion = "1.1";
+            string finalVersion = "1.1";
 
             string authPassword = "PASSWORD_PLACEHOLDER";
 
@@ -221,7 +219,7 @@ namespace SmartPlugin._Lib
                             if (waiter == null)
                             {
                                 Plugin.OperationService.AddErrorMessage(@"Нет такого официанта!");
-                                return string.Format("");
+                                return "";
                             }
                         }
 
@@ -232,7 +230,7 @@ namespace SmartPlugin._Lib
                         if (table == null)
                         {
                             Plugin.OperationService.AddErrorMessage("В этом ресторане нет такого стола.");
-                            return string.Format("");
+                            return "";
                         }
 
                         // The waiter id is kept only if the waiter has an entry in waiterCreds.
@@ -273,7 +271,7 @@ namespace SmartPlugin._Lib
                         if (order == null)
                         {
                             Plugin.OperationService.AddErrorMessage(@"Нет такого заказа в этом ресторане.");
-                            return string.Format("");
+                            return "";
                         }
                         // The order's table is looked up here and again below for its number.
                         var section = Threads.GetSectionByTable(OrderHelper.GetTable(order));
