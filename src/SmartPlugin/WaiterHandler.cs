@@ -102,12 +102,12 @@ namespace SmartPlugin
             public static Comparison<Resto.Front.Api.V3.Data.Orders.IOrderItemProduct> gy;
             public static Func<Resto.Front.Api.V3.Data.Orders.IOrderItemProduct, bool> gz;
             public static Func<Resto.Front.Api.V3.Data.Orders.IOrderItemModifier, bool> ha;
-            public static Func<aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs, bool> hb;
-            public static Predicate<aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs> hc;
-            public static Predicate<aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs> hd;
-            public static Predicate<aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs> he;
-            public static Predicate<aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs> hf;
-            public static Func<aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs, bool> hg;
+            public static Func<Sessions.SessionMonitor.SessionEntry, bool> hb;
+            public static Predicate<Sessions.SessionMonitor.SessionEntry> hc;
+            public static Predicate<Sessions.SessionMonitor.SessionEntry> hd;
+            public static Predicate<Sessions.SessionMonitor.SessionEntry> he;
+            public static Predicate<Sessions.SessionMonitor.SessionEntry> hf;
+            public static Func<Sessions.SessionMonitor.SessionEntry, bool> hg;
             public static Func<Resto.Front.Api.V3.Data.Orders.IOrderItemProduct, bool> hh;
             public static Func<Resto.Front.Api.V3.Data.Orders.IOrderItemProduct, bool> hi;
             public static Predicate<Resto.Front.Api.V3.Data.Organization.IOrderType> hj;
@@ -238,41 +238,41 @@ namespace SmartPlugin
                 return assingModifier.Product.Name.ToUpper() == "НЕ ПОДТВЕРЖДЕНО";
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool ib(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs nt)
+            internal bool ib(Sessions.SessionMonitor.SessionEntry nt)
             {
-                // Matches a note whose EbUw9hU7ei() result is set and whose TimeOut falls before
-                // one second from now, so notes due within the next second count as expired
+                // Matches an entry whose GetSession() result is set and whose TimeOut falls before
+                // one second from now, so entries due within the next second count as expired
                 // already.
-                return nt != null && nt.EbUw9hU7ei() != null && nt.TimeOut < DateTime.Now.AddSeconds(1.0);
+                return nt != null && nt.GetSession() != null && nt.TimeOut < DateTime.Now.AddSeconds(1.0);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool ic(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool ic(Sessions.SessionMonitor.SessionEntry p)
             {
                 // Same one-second margin as the check above, but with no null checks; a null entry
                 // throws.
                 return p.TimeOut < DateTime.Now.AddSeconds(1.0);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool ie(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool ie(Sessions.SessionMonitor.SessionEntry p)
             {
                 // The Type strings "TABLE", "ROOM" and "PLACE" are compared case-sensitively; only
-                // entries whose EbUw9hU7ei() result is null match.
-                return p.Type == "TABLE" && p.EbUw9hU7ei() == null;
+                // entries whose GetSession() result is null match.
+                return p.Type == "TABLE" && p.GetSession() == null;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool ig(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool ig(Sessions.SessionMonitor.SessionEntry p)
             {
-                return p.Type == "ROOM" && p.EbUw9hU7ei() == null;
+                return p.Type == "ROOM" && p.GetSession() == null;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool ih(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool ih(Sessions.SessionMonitor.SessionEntry p)
             {
-                return p.Type == "PLACE" && p.EbUw9hU7ei() == null;
+                return p.Type == "PLACE" && p.GetSession() == null;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool ii(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool ii(Sessions.SessionMonitor.SessionEntry p)
             {
-                return p.EbUw9hU7ei() == null;
+                return p.GetSession() == null;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal bool ij(Resto.Front.Api.V3.Data.Orders.IOrderItemProduct t)
@@ -414,14 +414,14 @@ namespace SmartPlugin
                 return wc.Pin == pin;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool iy(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool iy(Sessions.SessionMonitor.SessionEntry p)
             {
-                return p.BZ3werc5sg() == NoteHash;
+                return p.GetKey() == NoteHash;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal bool iz(aPv0BjGM5hXklH4QNQ.mEoULGgCZ3UtgvDfDI.xeocYsRU16OMSvtTTs p)
+            internal bool iz(Sessions.SessionMonitor.SessionEntry p)
             {
-                return p.BZ3werc5sg() == NoteHash;
+                return p.GetKey() == NoteHash;
             }
         }
 
